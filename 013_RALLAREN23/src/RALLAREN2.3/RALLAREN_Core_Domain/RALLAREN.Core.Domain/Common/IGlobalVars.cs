@@ -1,0 +1,7 @@
+namespace RALLAREN.Core.Domain.Common
+{
+    public interface IGlobalVars
+    {
+        AppDirectory AppDirs { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RALLAREN.Core.Domain.Common
+{
+    public enum Notice4IndyHttp
+    {
+        GetDeployHttp = 160002,
+    }
+}

@@ -1,0 +1,8 @@
+namespace RALLAREN.Core.Domain.Model.ExamInfo
+{
+    public enum TaskType
+    {
+        User=0,
+        System=1
+    }
+}

@@ -1,0 +1,8 @@
+namespace RALLAREN.Core.Domain.Model
+{
+    public interface IPageable
+    {
+        int PageSize { get; set; }
+        int PageIndex { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace RALLAREN.Core.Domain.Common
+{
+    /// <summary>
+    /// 考试模式
+    /// </summary>
+    public enum ExamPattern
+    {
+        Official=0,
+        Simulative=1
+    }
+}
