@@ -214,7 +214,7 @@ namespace RALLAREN.Core.Utilities.DataAccess
             int batchNum = num + 1;
             string sql = @"select min(BatchNum) BatchNum From ExamBatch b Where b.BatchNum > ?";
             DataRow dr = this._taskDbHelper.ExecuteDataRow(sql, new object[] { num });
-            if (dr != null)
+            if (dr != null && dr["BatchNum"] != DBNull.Value)
             {
                 batchNum = Convert.ToInt32(dr["BatchNum"]);
             }
@@ -1434,10 +1434,10 @@ namespace RALLAREN.Core.Utilities.DataAccess
             StringBuilder sb = new StringBuilder();
             DataSet ds = new DataSet();
             sb.Append("select count(1) StuCount,");//应考人数，含转入转出
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) SucCount,",1,(int)ResultFlag.Cheat));
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) AbsentCount,",0,(int)ResultFlag.Cheat));
-            sb.Append(string.Format("sum((case when  ResultFlag={0} then 1 else 0 end)) CheatCount,",(int)ResultFlag.Cheat));//作弊
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) FailCount",2,(int)ResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) SucCount,",1,(int)ExamResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) AbsentCount,",0,(int)ExamResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when  ResultFlag={0} then 1 else 0 end)) CheatCount,",(int)ExamResultFlag.Cheat));//作弊
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) FailCount",2,(int)ExamResultFlag.Cheat));
             if (batchNum > 0)
             {
                 sb.Append(" from Examinees where Activated=1 and BatchNum=? and Origin=?");
@@ -1461,10 +1461,10 @@ namespace RALLAREN.Core.Utilities.DataAccess
             StringBuilder sb = new StringBuilder();
             DataSet ds = new DataSet();
             sb.Append("select count(1) StuCount,");//应考人数，含转入转出
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) SucCount,", 1, (int)ResultFlag.Cheat));
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) AbsentCount,", 0, (int)ResultFlag.Cheat));
-            sb.Append(string.Format("sum((case when  ResultFlag={0} then 1 else 0 end)) CheatCount,", (int)ResultFlag.Cheat));//作弊
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) FailCount", 2, (int)ResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) SucCount,", 1, (int)ExamResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) AbsentCount,", 0, (int)ExamResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when  ResultFlag={0} then 1 else 0 end)) CheatCount,", (int)ExamResultFlag.Cheat));//作弊
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) FailCount", 2, (int)ExamResultFlag.Cheat));
             if (batchNum > 0)
             {
                 sb.Append(" from Examinees where Activated=1 and BatchNum=? and Origin<>?");
@@ -1487,19 +1487,19 @@ namespace RALLAREN.Core.Utilities.DataAccess
             StringBuilder sb = new StringBuilder();
             DataSet ds = new DataSet();
             sb.Append("select count(1) StuCount,");//应考人数，含转入转出
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) SucCount,", 1, (int)ResultFlag.Cheat));
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) AbsentCount,", 0, (int)ResultFlag.Cheat));
-            sb.Append(string.Format("sum((case when  ResultFlag={0} then 1 else 0 end)) CheatCount,", (int)ResultFlag.Cheat));//作弊
-            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) FailCount", 2, (int)ResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) SucCount,", 1, (int)ExamResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) AbsentCount,", 0, (int)ExamResultFlag.Cheat));
+            sb.Append(string.Format("sum((case when  ResultFlag={0} then 1 else 0 end)) CheatCount,", (int)ExamResultFlag.Cheat));//作弊
+            sb.Append(string.Format("sum((case when ExamState={0} and ResultFlag<>{1} then 1 else 0 end)) FailCount", 2, (int)ExamResultFlag.Cheat));
 
             sb.Append(string.Format(" from Examinees where Activated=1 and BatchNum=?"));
             if (isAssigned)
             {
-                sb.Append(string.Format(" and  ExamineeId not in (select ExamineeId from Examinees where Origin={0})",(int)ExaminOrign.Spot));
+                sb.Append(string.Format(" and  ExamineeId not in (select ExamineeId from Examinees where Origin={0})",(int)ExamineeOrign.Spot));
             }
             else
             {
-                 sb.Append(string.Format(" and  ExamineeId in (select ExamineeId from Examinees where Origin={0})",(int)ExaminOrign.Spot));
+                 sb.Append(string.Format(" and  ExamineeId in (select ExamineeId from Examinees where Origin={0})",(int)ExamineeOrign.Spot));
             }
              ds = this._taskDbHelper.ExecuteDataset(sb.ToString(), new object[] {batchNum});
             return ds.Tables[0];
@@ -1514,8 +1514,8 @@ namespace RALLAREN.Core.Utilities.DataAccess
             StringBuilder sb = new StringBuilder();
             DataSet ds = new DataSet();
             sb.Append("select e.*,(select BatchName from ExamBatch a where a.BatchNum=e.ChangedBatch) NewBatchName,");
-            sb.Append(string.Format("(case when ExamineeId in (select ExamineeId from Examinees where Origin={0}) then '是' else '否' end) IsSpot ", (int)ExaminOrign.Spot));
-            sb.Append(string.Format("from Examinees e where e.Activated=1 and (e.ExamState<>{0} or (e.ExamState={0} and e.ResultFlag={1}))",1,(int)ResultFlag.Cheat));
+            sb.Append(string.Format("(case when ExamineeId in (select ExamineeId from Examinees where Origin={0}) then '是' else '否' end) IsSpot ", (int)ExamineeOrign.Spot));
+            sb.Append(string.Format("from Examinees e where e.Activated=1 and (e.ExamState<>{0} or (e.ExamState={0} and e.ResultFlag={1}))",1,(int)ExamResultFlag.Cheat));
             if (batchNum > 0)
             {
                 sb.Append(" and e.BatchNum=?");

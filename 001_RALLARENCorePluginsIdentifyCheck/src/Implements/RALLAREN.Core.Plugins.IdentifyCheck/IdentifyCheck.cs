@@ -464,7 +464,7 @@ namespace RALLAREN.Core.Plugins.IdentifyCheck
             TaskInfo currentTask = _examInfoBiz.GetCurrentTask();
             ExamineeInfo examineeInfo = _taskBiz.FindExaminee(batchNum, examineeId);
             var para = new string[] { this._globalVars.AppDirs.ExamDataPath, currentTask.ManagerCenterId, currentTask.TaskId, @"Photos", @"Baoming" };
-            var examineePhotoFilePath = string.Format(@"{0}\{1}\{2}\{3}\{4}",para);
+            var examineePhotoFilePath = Path.Combine(para);
             if (!Directory.Exists(examineePhotoFilePath))
             {
                 return string.Empty;

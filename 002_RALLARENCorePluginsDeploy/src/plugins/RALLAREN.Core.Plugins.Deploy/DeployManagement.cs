@@ -86,33 +86,36 @@ namespace RALLAREN.Core.Plugins.Deploy
         {
             switch (content.Key)
             {
-                case AppNoticeKeys.Deploy.GET_DEPLOY_FTPINFO:
+                case (int)Notice4Deploy.GetClientFtpInfo:
+                    OnGetClientFtpInfo(ref result);
+                    break;
+                case (int)Notice4Deploy.GetDeployFtpInfo:
                     OnGetDeployFtpInfo(ref result);
                     break;
-                case AppNoticeKeys.Deploy.GET_ECP_ID:
+                case (int)Notice4Deploy.GetEcpId:
                     var keys = content.Data as string[];
                     OnGetGetEcpId(keys, ref result);
                     break;
-                case AppNoticeKeys.Deploy.SET_ECP_ID:
+                case (int)Notice4Deploy.SetEcpId:
                     var reqParams = content.Data as SetEcpIdParams;
                     OnSetEcpId(reqParams.EcpKey, reqParams.EcpId, ref result);
                     break;
-                case AppNoticeKeys.Deploy.GET_CLIENT_VERSION:
+                case (int)Notice4Deploy.GetClientVersionInfo:
                     OnGetClientVersionInfo(ref result);
                     break;
-                case AppNoticeKeys.Deploy.GET_CLIENT_UPDGRADE:
+                case (int)Notice4Deploy.GetClientUpgradeInfo:
                     OnGetClientUpgradeInfo(ref result);
                     break;
-                case AppNoticeKeys.Deploy.GET_DEPLOY_SITE_URL:
+                case (int)Notice4Deploy.GetDeploySiteUrl:
                     OnGetDeploySiteUrl(ref result);
                     break;
-                case AppNoticeKeys.Deploy.IS_TTPEXIST_FOR_TASK:
+                case (int)Notice4Deploy.GetIsTTPExistCmd:
                     OnIsTTPExistCmd(ref result);
                     break;
-                case AppNoticeKeys.Deploy.GET_LOC_IP:
+                case (int)Notice4Deploy.GetLocalIp:
                     GetLocalIp(ref result);
                     break;
-                case AppNoticeKeys.Deploy.SET_LOC_IP:
+                case (int)Notice4Deploy.SetLocalIp:
                     string ip = content.Data.ToString();
                     SetLocalIp(ref result, ip);
                     break;

@@ -5,8 +5,6 @@ using System.Data.SQLite;
 using UTBase.Utilities;
 using RALLAREN.Core.Domain.Common;
 using RALLAREN.Core.Domain.Contracts;
-using RALLAREN.Core.Domain.Errors;
-using RALLAREN.Core.Domain.Events;
 
 namespace RALLAREN.Core.Utilities.Locales
 {

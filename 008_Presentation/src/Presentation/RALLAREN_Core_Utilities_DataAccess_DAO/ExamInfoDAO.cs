@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
-using UTBase.Component.DB;
 using UTBase.Utilities;
 using RALLAREN.Core.Domain;
 using RALLAREN.Core.Domain.Common;

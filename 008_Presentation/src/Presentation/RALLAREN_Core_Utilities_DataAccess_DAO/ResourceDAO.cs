@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
-using UTBase.Component.DB;
 using UTBase.Utilities;
 using RALLAREN.Core.Domain;
 using RALLAREN.Core.Domain.Common;
@@ -245,7 +244,7 @@ namespace RALLAREN.Core.Utilities.DataAccess
             _resDbHelper.ExecuteNonQuery(sql, papergroup.Code, papergroup.Name,
                     papergroup.Password, papergroup.ResourcePassword, papergroup.Status);
 
-            DataRow dr = _resDbHelper.ExecuteDataRow("Select ID From PaperGroup");
+            DataRow dr = _resDbHelper.ExecuteDataRow("Select ID From PaperGroup Where Code=?", papergroup.Code);
             int groupId = int.Parse(dr["ID"].ToString());
 
             string sql2 = @"INSERT INTO Resource(ID, Data) VALUES(?, ?)";

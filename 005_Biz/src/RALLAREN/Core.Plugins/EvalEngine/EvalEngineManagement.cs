@@ -21,7 +21,7 @@ namespace RALLAREN.Core.Plugins.EvalEngine
         protected override void OnInitConfigObject(AppConfigObject cfgObj)
         {
             _globalVars = cfgObj as IGlobalVars;
-            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.高压缩比);
+            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level9);
         }
 
         protected override void OnInitiailized()

@@ -61,7 +61,7 @@ namespace RALLAREN.Core.Plugins.Shell
                 ProcessUtils.KillProcess("Shell");
                 ProcessStartInfo  psi= new ProcessStartInfo();
                 psi.WorkingDirectory = Path.GetDirectoryName(_shellFile);
-                psi.FileName = "\"" + _shellFile + "\"";
+                psi.FileName = _shellFile;
                 psi.Arguments = string.Format("-p{0}", Process.GetCurrentProcess().Id);
                 Process.Start(psi);
                 Core.Log (LoggerType .Std ,"[Shell] :: Shell已经启动。");

@@ -1,13 +1,10 @@
 using System;
 
 using System.IO;
-using System.Windows.Forms;
 using System.Collections.Generic;
 
 using UTBase;
 using UTBase.Core;
-using UTBase.Model;
-using UTBase.Method;
 using UTBase.Plugins;
 
 using RALLAREN.Core.Domain.Common;
@@ -43,7 +40,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
             _globalVars = cfgObj as IGlobalVars;
             _taskBiz = this.Core.FindUtility("TaskDAO") as ITaskBiz;
             _examInfoBiz = this.Core.FindUtility("ExamInfoDAO") as IExamInfoBiz;
-            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Fast);
+            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level1);
         }
 
         /// <summary>
@@ -64,13 +61,13 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
         {
             switch (content.Key)
             {
-                case UC4ClientCapturer.SyncCapturerInfo:
+                case (int)ClientCapturerApp.SyncCapturerInfo:
                     this.SyncCapturerInfo(content.Data as CapturerInfo, ref result);
                     break;
-                case UC4ClientCapturer.GetCapturerFtp:
+                case (int)ClientCapturerApp.GetCapturerFtp:
                     this.GetCapturerFtp(content.Data.ToString(), ref result);
                     break;
-                case UC4ClientCapturer.ImpCapturerInfo:
+                case (int)ClientCapturerApp.ImpCapturerInfo:
                     this.ImpCapturerInfo(content.Data.ToString(), ref result);
                     break;
                 default: base.OnProcessAppNotice(sender, content, ref result); break;
@@ -190,7 +187,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
 
                 string outmsg = string.Empty;
                 int exitcode = -1;
-                if (!this._zipFile.UnCompress(zipfile, unzipPath, "", ref exitcode, ref outmsg) && exitcode == 0)//解压
+                if (!this._zipFile.UnCompress(zipfile, unzipPath, "", out exitcode, out outmsg) && exitcode == 0)//解压
                 {
                     throw new Exception("解压采集端数据文件失败!");
                 }
@@ -247,7 +244,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
                 var photodestroot = Path.Combine(_globalVars.AppDirs.ExamDataPath, this._globalVars.AppDirs.GetCapturerPhotoPath());
                 foreach(var item in need_cap_syncs){
                     if(!string.IsNullOrEmpty(item.Photo)){
-                        var tocheckcphoto = Path.Combine(photospath, "Photos\\" + item.Photo);//由于db3中有保留似目录
+                        var tocheckcphoto = Path.Combine(photospath, "Photos", item.Photo);//由于db3中有保留似目录
                         if (!IsUnderFolder(photosrcroot, tocheckcphoto) || !IsUnderFolder(photodestroot, Path.Combine(photodestroot, item.Photo)))
                         {
                             result.ResetResult(false, "考生照片路径无效，导入失败!");

@@ -6,8 +6,8 @@ using System.IO;
 using System.Net.Sockets;
 using System.Xml;
 
-using BrivaTec;
-using BrivaTec.Plugins;
+using UTBase;
+using UTBase.Plugins;
 
 using RALLAREN.Core.Domain.Common;
 using RALLAREN.Core.Domain.Model;
@@ -104,13 +104,13 @@ namespace RALLAREN.Core.Plugins.IndyHttp
                 this.Core.Log(LoggerType.Info, "[IndyHTTP] :: 启动Http失败!{0}", ex.StackTrace);
 
                 //退出系统
-                var notix = new BrivaTec.Core.AppNotice(NoticeType.System, 0, this, null, new BrivaTec.Core.AppNoticeContent(1, "启动Http部署服务失败：" + ex.Message, null));
+                var notix = new UTBase.Core.AppNotice(NoticeType.System, 0, this, null, new UTBase.Core.AppNoticeContent(1, "启动Http部署服务失败：" + ex.Message, null));
                 this.Core.SyncNotify(notix);
                 this.Core.ExitApplication();
             }
         }
 
-        protected override void OnProcessAppNotice(PluginHandle sender, BrivaTec.Core.AppNoticeContent content, ref BrivaTec.Core.AppNoticeResult result)
+        protected override void OnProcessAppNotice(PluginHandle sender, UTBase.Core.AppNoticeContent content, ref UTBase.Core.AppNoticeResult result)
         {
             int key = content.Key;
             if (key == 160002)
@@ -190,7 +190,7 @@ namespace RALLAREN.Core.Plugins.IndyHttp
             Core.Log(LoggerType.Info, "[IndyHTTP] :: 启动Https,IP为{0},端口为:{1}", _deployHttp.IP, _deployHttp.Port);
 
             ProcessStartInfo sinfo = new ProcessStartInfo();
-            sinfo.FileName = "\"" + _toolFile + "\"";
+            sinfo.FileName = _toolFile;
             sinfo.Arguments = Process.GetCurrentProcess().Id.ToString();
             sinfo.WindowStyle = ProcessWindowStyle.Hidden;
 

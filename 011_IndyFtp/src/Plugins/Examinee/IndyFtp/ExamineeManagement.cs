@@ -37,7 +37,7 @@ namespace RALLAREN.Core.Plugins.Examinee
         protected override void OnInitConfigObject(AppConfigObject cfgObj)
         {
             this._globalVars = cfgObj as IGlobalVars;
-            this._zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Normal);
+            this._zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level5);
             this._taskBiz = Core.FindUtility("TaskDAO") as ITaskBiz;
         }
 
@@ -45,7 +45,7 @@ namespace RALLAREN.Core.Plugins.Examinee
         {
             this._ftpHandle = this.Core.FindPlugin("IndyFtp", "IndyFtp");
 
-            NoticeResult result = this._ftpHandle.SyncNotify(this, new AppNoticeContent((int)FtpPluginInput.TestingFtpconfig, null));
+            NoticeResult result = this._ftpHandle.SyncNotify(this, new AppNoticeContent((int)Notice4IndyFtp.GetExamDataFtp, null));
             if (result.Result && result.ResultObj != null)
             {
                 _examdataFtp = result.ResultObj as FtpInfo;
@@ -62,17 +62,17 @@ namespace RALLAREN.Core.Plugins.Examinee
             string examineeId = null;
             switch (content.Key)
             {
-                case (int)ServiceInput.LoginRequest:
+                case (int)Notice4Examinee.LoginRequest:
                     this.OnLoginRequest(content.Data as LoginRequestParams, ref result);
                     break;
-                case (int)ServiceInput.Logon:
+                case (int)Notice4Examinee.Login:
                     this.OnLogon(content.Data as LoginParams, ref result);
                     break;
-                case (int)ServiceInput.Logout:
+                case (int)Notice4Examinee.Logout:
                     examineeId = content.Data as string;
                     this.OnLogout(examineeId, ref result);
                     break;
-                case (int)ServiceInput.VerifyAnswerPacket:
+                case (int)Notice4Examinee.VerifyAnswer:
                     Dictionary<string, string> p = content.Data as Dictionary<string, string>;
                     string taskId = p["TaskID"];
                     string batchNum = p["BatchNum"];
@@ -80,34 +80,34 @@ namespace RALLAREN.Core.Plugins.Examinee
                     string crc = p["CrcCode"];
                     this.OnVerifyAnswer(taskId, int.Parse(batchNum), examineeId, crc, ref result);
                     break;
-                case (int)ServiceInput.ClearLogin:
+                case (int)Notice4Examinee.ClearLogin:
                     ClearLogin(ref result);
                     break;
-                case (int)ServiceInput.SaveClientBehavior:
+                case (int)Notice4Examinee.SaveClientBehavior:
                     object obj = content.Data;
                     SaveClientBehavior(JsonConvert.DeserializeObject<ClientBehaviorInfo>(obj.ToString()), ref result);
                     break;
-                case (int)ServiceInput.GetCausationList:
+                case (int)Notice4Examinee.GetCausationList:
                     GetCausationList(ref result);
                     break;
-                case (int)ServiceInput.LooseExaminee:
+                case (int)Notice4Examinee.RestoreFlow:
                     Dictionary<string, string> p1 = content.Data as Dictionary<string, string>;
                     examineeId = p1["ExamineeID"];
                     this.RestoreFlow(examineeId,ref result);
                     break;
-                case (int)ServiceInput.ChangeArrangeCode:
+                case (int)Notice4Examinee.ChangeArrangeCode:
                     ChangeArrangeCode(content.Data as SeatChangeInfo, ref result);
                     break;
-                case (int)ServiceInput.GetCurBatchRetakedStudents:
+                case (int)Notice4Examinee.GetCurBatchRetakedStudents:
                     GetCurBatchRetakedStudents(Convert.ToInt32(content.Data), ref result);
                     break;
-                case (int)ServiceInput.ResumeExam:
+                case (int)Notice4Examinee.ResumeExam:
                     ResumeExam(content.Data as List<ExamineeInfo>, ref result);
                     break;
-                case (int)ServiceInput.GetSuspendStuList:
+                case (int)Notice4Examinee.GetSuspendStuList:
                     GetSuspendStuList(ref result);
                     break;
-                case (int)ServiceInput.GetCurBatchExamineeList:
+                case (int)Notice4Examinee.GetCurBatchExamineeList:
                     Dictionary<string, string> p2 = content.Data as Dictionary<string, string>;
                     string examBatchNum = p2["ExamBatchNum"];
                     GetCurBatchExamineeList(examBatchNum, ref result);
@@ -121,7 +121,7 @@ namespace RALLAREN.Core.Plugins.Examinee
         {
             try
             {
-                NoticeResult nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)ExamInfoPluginInput.GetBatch, null));
+                NoticeResult nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetCurrentBatch, null));
                 if (!nr.Result || nr.ResultObj == null)
                 {
                     result.ResetResult(false, "获取场次信息失败!", null);
@@ -187,7 +187,7 @@ namespace RALLAREN.Core.Plugins.Examinee
         {
             try
             {
-                NoticeResult nr= _taskHandle.SyncNotify(this,new AppNoticeContent((int)ExamInfoPluginInput.GetExamPattern, null));
+                NoticeResult nr= _taskHandle.SyncNotify(this,new AppNoticeContent((int)Notice4Task.GetConfiguration, null));
                 if (!nr.Result || nr.ResultObj == null)
                 {
                     result.ResetResult(false, "获取任务考试模式失败!", null);
@@ -207,7 +207,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     _fingerFeaList = _taskBiz.GetCurBatchExamineeFingerFeaList(bNum);
                     if (_fingerFeaList.Count > 0)
                     {
-                        nr = _identifyHandle.SyncNotify(this, new AppNoticeContent((int)IdentifyCheckInput.SetFingerFeaTemplate, _fingerFeaList, null));
+                        nr = _identifyHandle.SyncNotify(this, new AppNoticeContent((int)Notice4IdentifyCheck.AddFingerTmp, _fingerFeaList, null));
                         if (!nr.Result)
                         {
                             result.ResetResult(false, "设置指纹特征模板数据失败!", null);
@@ -244,15 +244,15 @@ namespace RALLAREN.Core.Plugins.Examinee
         internal void OnLoginRequest(LoginRequestParams args, ref AppNoticeResult result)
         {
             //准考证号登录
-            if (args.LoginType != LoginVerify.fingerPrint && args.LoginType != LoginVerify.facePrint)
+            if (args.LoginType != LoginVerify.FingerFea && args.LoginType != LoginVerify.FaceFea)
             {
                 Login(LoginAction.Request, args.ExamineeID, args.EcpID, args.EcpKey, ref result);
             }
             //指纹登录
-            if (args.LoginType == LoginVerify.fingerPrint)
+            if (args.LoginType == LoginVerify.FingerFea)
             {
                 
-                NoticeResult nr = _identifyHandle.SyncNotify(this, new AppNoticeContent((int)IdentifyCheckInput.FingerFeaToId, args.FingerFea));
+                NoticeResult nr = _identifyHandle.SyncNotify(this, new AppNoticeContent((int)Notice4IdentifyCheck.IdentifyFingerTmp, args.FingerFea));
                 if (!nr.Result || nr.ResultObj == null)
                 {
                     result.ResetResult(false, "获取指纹识别数据失败!", null);
@@ -269,7 +269,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                 Login(LoginAction.Request, examineeInfo.ExamineeId, args.EcpID, args.EcpKey, ref result);
             }
             //人脸识别登录
-            if (args.LoginType == LoginVerify.facePrint)
+            if (args.LoginType == LoginVerify.FaceFea)
             {
                 try
                 {
@@ -280,7 +280,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     loginFaceFea = Marshal.AllocHGlobal(loginFaceFeaLen);
                     Marshal.Copy(args.FaceFea, 0, loginFaceFea, args.FaceFea.Length);
                     float finalScore = 0.0f;
-                    NoticeResult noticeResult = _taskHandle.SyncNotify(this, new AppNoticeContent((int)ExamInfoPluginInput.GetExamPattern, null));
+                    NoticeResult noticeResult = _taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetConfiguration, null));
                     if (!noticeResult.Result || noticeResult.ResultObj == null)
                     {
                         result.ResetResult(false, "获取任务配置失败!", null);
@@ -296,7 +296,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                         CmpFaceFeaParams cmpFaceFeatParams = new CmpFaceFeaParams();
                         cmpFaceFeatParams.LoginFaceFea = loginFaceFea;
                         cmpFaceFeatParams.MatchFaceFea = matchFaceFea;
-                        noticeResult = _identifyHandle.SyncNotify(this, new AppNoticeContent((int)IdentifyCheckInput.CmpFaceFea, cmpFaceFeatParams));
+                        noticeResult = _identifyHandle.SyncNotify(this, new AppNoticeContent((int)Notice4IdentifyCheck.CmpFaceFea, cmpFaceFeatParams));
                         if (!noticeResult.Result || noticeResult.ResultObj == null)
                         {
                             result.ResetResult(false, "获取人脸对比分数失败!", null);
@@ -338,10 +338,10 @@ namespace RALLAREN.Core.Plugins.Examinee
             {
                 // 获取考试阶段
                 ExamineeInfo examineeInfo = null;
-                NoticeResult nr1 = this._phaseHandle.SyncNotify(this, new AppNoticeContent((int)PhasePluginInput.CurrentPhase, null));
+                NoticeResult nr1 = this._phaseHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Phase.GetPhase, null));
                 var currentPhase = (ExamPhase)nr1.ResultObj;
                 // 获取当前场次
-                NoticeResult nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)ExamInfoPluginInput.GetBatch, null));
+                NoticeResult nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetCurrentBatch, null));
                 if (!nr.Result || nr.ResultObj == null)
                 {
                     result.ResetResult(false, "获取场次信息失败!", null);
@@ -349,7 +349,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                 }
                 ExamBatchInfo batchInfo = nr.ResultObj as ExamBatchInfo;
 
-                nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)ExamInfoPluginInput.GetTask, null));
+                nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetCurrentTask, null));
                 if (!nr.Result || nr.ResultObj == null)
                 {
                     result.ResetResult(false, "获取任务信息失败!", null);
@@ -358,7 +358,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                 RALLAREN.Core.Domain.Model.ExamInfo.TaskInfo _task = nr.ResultObj as RALLAREN.Core.Domain.Model.ExamInfo.TaskInfo;
 
 
-                nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)ExamInfoPluginInput.GetExamPattern, null));
+                nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetConfiguration, null));
                 if (!nr.Result || nr.ResultObj == null)
                 {
                     result.ResetResult(false, "获取任务考试模式失败!", null);
@@ -378,16 +378,16 @@ namespace RALLAREN.Core.Plugins.Examinee
                         result.ResetResult(false, "该" + this.identityName + "不存在", "");
                         return;
                     }
-                    if (currentPhase == ExamPhase.IssueAnswerPhase && examineeInfo.ResultFlag == (int)ResultFlag.AllowResum)
+                    if (currentPhase == ExamPhase.Begin && examineeInfo.ResultFlag == (int)ResultFlag.ResumeExam)
                     {
                         this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}为断点续考", new object[] { examineeId });
                     }
-                    else if (currentPhase != ExamPhase.ExamPhase)
+                    else if (currentPhase != ExamPhase.Begin)
                     {
                         result.ResetResult(false, "禁止登陆,请等待监考机指令", null);
                         return;
                     }
-                    if (examineeInfo.ExamState == (int)ExamState.Finished)
+                    if (examineeInfo.ExamState == (int)ExamState.Success)
                     {
                         this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}已经考试成功状态", new object[] { examineeId });
                         result.ResetResult(false, "该考生已经完成考试", "");
@@ -407,18 +407,18 @@ namespace RALLAREN.Core.Plugins.Examinee
                         }
                         examineeInfo = examineeInfos.Find(e => e.Enabled);
                         var any = _taskBiz.FindExaminee(batchInfo.BatchNum, examineeId);
-                        if (currentPhase == ExamPhase.IssueAnswerPhase && examineeInfo.ResultFlag == (int)ResultFlag.AllowResum)
+                        if (currentPhase == ExamPhase.Begin && examineeInfo.ResultFlag == (int)ResultFlag.ResumeExam)
                         {
                             this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}为断点续考", new object[] { examineeId });
                         }
                         else
                         {
-                            if (currentPhase != ExamPhase.ExamPhase)
+                            if (currentPhase != ExamPhase.Begin)
                             {
                                 result.ResetResult(false, "禁止登陆,请等待监考机指令", null);
                                 return;
                             }
-                            if (examineeInfo.ExamState != (int)ExamState.NoExam && examineeInfo.ResultFlag != (int)ResultFlag.Retake)
+                            if (examineeInfo.ExamState != (int)ExamState.UnLogin && examineeInfo.ResultFlag != (int)ResultFlag.Retake)
                             {
                                 this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}已经考试成功状态", new object[] { examineeId });
                                 result.ResetResult(false, "该考生已经完成考试", "");
@@ -446,7 +446,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     if (examPatternDic.ContainsKey("BindSeatCode") && examPatternDic["BindSeatCode"] == "1")
                     {
                         isRetake = _taskBiz.IsRetake(batchInfo.BatchNum, examineeId);
-                        if (examineeInfo.BatchNum == batchInfo.BatchNum && !isRetake && examineeInfo.ResultFlag != (int)RALLAREN.Core.Domain.Model.Task.ResultFlag.AllowResum && Convert.ToInt32(examineeInfo.ArrangedCode) != ecpId)
+                        if (examineeInfo.BatchNum == batchInfo.BatchNum && !isRetake && examineeInfo.ResultFlag != (int)RALLAREN.Core.Domain.Model.Task.ResultFlag.ResumeExam && Convert.ToInt32(examineeInfo.ArrangedCode) != ecpId)
                         {
                             this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}未按指定机器号入座", new object[] { examineeId });
                             result.ResetResult(false, "该考生未按指定机器号入座", "");
@@ -458,7 +458,7 @@ namespace RALLAREN.Core.Plugins.Examinee
 
                 LoginedSetInfo logSet = this._taskBiz.GetLoginedSetInfo(examineeId);
 
-                if (logSet != null && examineeInfo.ResultFlag != (int)ResultFlag.AllowResum && logSet.EcpKey != ecpKey)
+                if (logSet != null && examineeInfo.ResultFlag != (int)ResultFlag.ResumeExam && logSet.EcpKey != ecpKey)
                 {
                     this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}已经登录过了。EcpKey：{1}", new object[] { examineeId, logSet.EcpKey });
                     result = new AppNoticeResult(false, "该" + this.identityName + "已经被登录", null);
@@ -493,14 +493,14 @@ namespace RALLAREN.Core.Plugins.Examinee
                     return;
                 }
 
-                nr1 = this._paperHandle.SyncNotify(this, new AppNoticeContent((int)PaperPluginInput.StartUp, new AssignPaperParams(){ExamineeID = examineeId, EcpID = ecpId, PaperCode = (currentPhase == ExamPhase.IssueAnswerPhase && examineeInfo.ResultFlag == (int)ResultFlag.AllowResum) ? examineeInfo.PaperCode : "" }));
+                nr1 = this._paperHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Paper.AssignPaper, new AssignPaperParams(){ExamineeID = examineeId, EcpID = ecpId, PaperCode = (currentPhase == ExamPhase.Begin && examineeInfo.ResultFlag == (int)ResultFlag.ResumeExam) ? examineeInfo.PaperCode : "" }));
                 if (!nr1.Result)
                 {
                     result.ResetResult(false, "分配试卷失败", null);
                     return;
                 }
                 PaperInfo paperInfo = (PaperInfo)nr1.ResultObj;
-                nr1 = this._paperHandle.SyncNotify(this, new AppNoticeContent((int)PaperPluginInput.Archive, paperInfo));
+                nr1 = this._paperHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Paper.GeneratePaper, paperInfo));
                 if (!nr1.Result)
                 {
                     result.ResetResult(false, "组卷失败", null);
@@ -512,7 +512,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     logSet = this._taskBiz.GetLoginedSetInfo(examineeId);
 
 
-                    if (logSet != null && examineeInfo.ResultFlag != (int)ResultFlag.AllowResum && logSet.EcpKey != ecpKey)
+                    if (logSet != null && examineeInfo.ResultFlag != (int)ResultFlag.ResumeExam && logSet.EcpKey != ecpKey)
                     {
                         this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}已经登录过了。EcpKey：{1}", new object[] { examineeId, logSet.EcpKey });
                         result = new AppNoticeResult(false, "该" + this.identityName + "已经被登录", null);
@@ -524,7 +524,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                         List<BatchChangeInfo> batchChangeInfos = new List<BatchChangeInfo>();
                         batchChangeInfos.Add(new BatchChangeInfo { ExamineeId = examineeInfo.ExamineeId, OldBatchNum = examineeInfo.BatchNum, NewBatchNum = batchInfo.BatchNum });
 
-                        nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)ExamInfoPluginInput.ChangeBatchNum, batchChangeInfos));
+                        nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.ChangeExamineeBatch, batchChangeInfos));
                         if (!nr.Result)
                         {
                             result.ResetResult(false, "调整随到随考考生场次失败!", null);
@@ -536,9 +536,9 @@ namespace RALLAREN.Core.Plugins.Examinee
                         ncp.Channel = "ShellCmdList";
                         ncp.Name = "LooseLogin";
                         ncp.Data = JsonConvert.SerializeObject(examineeInfo);
-                        nr = _cmdHandle.SyncNotify(this, new AppNoticeContent((int)CmdPluginInput.SendMessage, ncp));
+                        nr = _cmdHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Command.SendCommand, ncp));
                     }
-                    if (examineeInfo.ResultFlag == (int)ResultFlag.AllowResum)
+                    if (examineeInfo.ResultFlag == (int)ResultFlag.ResumeExam)
                     {
                         this._taskBiz.DeleteLoginedSet(examineeId);
                     }
@@ -600,7 +600,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                 lrd.FacePhotoFtpInfo.UserName = _examdataFtp.UserName;
                 lrd.FacePhotoFtpInfo.Password = _examdataFtp.Password;
                 lrd.FacePhotoFtpInfo.Path = facePhotoPath;
-                lrd.ResumeExam = (examineeInfo.ResultFlag == (int)ResultFlag.AllowResum);
+                lrd.ResumeExam = (examineeInfo.ResultFlag == (int)ResultFlag.ResumeExam);
                 if (lrd.ResumeExam)
                 {
                     lrd.AnswerZip = examineeInfo.ExamineeId + ".oef";
@@ -643,7 +643,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                 }
                 else
                 {
-                    nr = this._phaseHandle.SyncNotify(this, new AppNoticeContent((int)PhasePluginInput.GetAnswerEncryType, ""));
+                    nr = this._phaseHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Phase.GetCurrentPassword, ""));
                     if (!nr.Result)
                     {
                         this.Core.Log(LoggerType.Trace, "【加密方式】 获取答卷包密码失败！");
@@ -660,13 +660,13 @@ namespace RALLAREN.Core.Plugins.Examinee
                 {
                     // 随到随考
                     _taskBiz.ChangeExamineeResultFlag(new List<ChangeExamineeResultFlagInfo>() { 
-                    new ChangeExamineeResultFlagInfo { ExamState = examineeInfo.ExamState, BatchNum = batchInfo.BatchNum, Flag = RALLAREN.Core.Domain.Model.Task.ResultFlag.Uninspect, FlagMessage = string.Empty, ExamineeID = examineeInfo.ExamineeId } });
+                    new ChangeExamineeResultFlagInfo { ExamState = examineeInfo.ExamState, BatchNum = batchInfo.BatchNum, Flag = RALLAREN.Core.Domain.Model.Task.ResultFlag.Default, FlagMessage = string.Empty, ExamineeID = examineeInfo.ExamineeId } });
                     _taskBiz.SetExamineeLoginTime(examineeInfo.ExamineeId, batchInfo.BatchNum);
                 }
                 else
                 {
                     _taskBiz.ChangeExamineeResultFlag(new List<ChangeExamineeResultFlagInfo>() { 
-                    new ChangeExamineeResultFlagInfo { BatchNum = batchInfo.BatchNum, Flag = RALLAREN.Core.Domain.Model.Task.ResultFlag.Uninspect, FlagMessage = string.Empty, ExamineeID = examineeInfo.ExamineeId } });
+                    new ChangeExamineeResultFlagInfo { BatchNum = batchInfo.BatchNum, Flag = RALLAREN.Core.Domain.Model.Task.ResultFlag.Default, FlagMessage = string.Empty, ExamineeID = examineeInfo.ExamineeId } });
                 }
                 //保存考生登录席位信息
                 _taskBiz.SaveExamineeLoginInfo(new ExamineeInfo
@@ -694,8 +694,8 @@ namespace RALLAREN.Core.Plugins.Examinee
             this.Core.Log(LoggerType.Trace, "[Examinee] :: 考生{0}注销登录",new object[]{examineeId});
             try
             {
-                bool sucess = this._taskBiz.DeleteLoginedSet(examineeId);
-                NoticeResult nr0 = _taskHandle.SyncNotify(this, new AppNoticeContent((int)ExamInfoPluginInput.GetBatch, null));
+                this._taskBiz.DeleteLoginedSet(examineeId);
+                NoticeResult nr0 = _taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetCurrentBatch, null));
                 if (!nr0.Result || nr0.ResultObj == null)
                 {
                     result.ResetResult(false, "注销登录：获取场次信息失败!", null);

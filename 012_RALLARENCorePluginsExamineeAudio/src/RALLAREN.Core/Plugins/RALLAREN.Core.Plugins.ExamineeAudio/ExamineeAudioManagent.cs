@@ -29,7 +29,7 @@ namespace RALLAREN.Core.Plugins.ExamineeAudio
             _globalVars = cfgObj as IGlobalVars;
             _sndUtil = new SndController();
             _audioHelper = new AudioHelper();
-            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.mix);
+            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level9);
             
             _taskBiz = Core.FindUtility("TaskDAO") as ITaskBiz;
         }
@@ -38,23 +38,23 @@ namespace RALLAREN.Core.Plugins.ExamineeAudio
         {
             switch (content.Key)
             {
-                case ConstVars.NoticeKey_GetAudioReport:
+                case (int)Notice4ExamineeAudio.GetAudioReport:
                     GetAudioReport(content.Data.ToString(), ref result);
                     break;
-                case ConstVars.NoticeKey_StartPlayExamineeAudio:
+                case (int)Notice4ExamineeAudio.StartPlayAudio:
                     StartPlayAudio(content.Data as StartPlayAudioParams, ref result);
                     break;
-                case ConstVars.NoticeKey_StopPlayExamineeAudio:
+                case (int)Notice4ExamineeAudio.StopPlayAudio:
                     StopPlayAudio(ref result);
                     break;
-                case ConstVars.NoticeKey_PausePlayExamineeAudio:
+                case (int)Notice4ExamineeAudio.PausePlayAudio:
                     PausePlayAudio(ref result);
                     break;
-                case ConstVars.NoticeKey_ResumePlayExamineeAudio:
+                case (int)Notice4ExamineeAudio.ResumePlayAudio:
                     ResumePlayAudio(ref result);
                     break;
 
-                case ConstVars.NoticeKey_GetExamineeAnswerReport:
+                case (int)Notice4ExamineeAudio.GetAnswerReport:
                     Dictionary<string, string> parameters = content.Data as Dictionary<string, string>;
                     GetAnswerReport(parameters["ExamineeID"], Convert.ToInt32(parameters["BatchNum"]), ref result);
                     break;
@@ -101,7 +101,7 @@ namespace RALLAREN.Core.Plugins.ExamineeAudio
                 _taskBiz.GetTaskConfig();
                 oefPassword = ConstVars.DefaultPassword;
 
-                if (!_zipFile.ExtractFile(oefFile, templatePath, oefPassword, args.AudioFile, ref extractFile))
+                if (!_zipFile.ExtractFile(oefFile, templatePath, oefPassword, args.AudioFile, out extractFile))
                 {
                     throw new Exception("提取考生语音失败!");
                 }
@@ -202,7 +202,7 @@ namespace RALLAREN.Core.Plugins.ExamineeAudio
                 string templatePath = _globalVars.AppDirs.GetUerTemplatePath();
                 string destFile = string.Empty;
                 string entryName = examineeInfo.ExamineeId + ".xml";
-                if (!_zipFile.ExtractFile(oefFile, templatePath, oefPassword, entryName, ref destFile))
+                if (!_zipFile.ExtractFile(oefFile, templatePath, oefPassword, entryName, out destFile))
                 {
                     throw new Exception("提取考生答卷XML失败!");
                 }
@@ -250,7 +250,7 @@ namespace RALLAREN.Core.Plugins.ExamineeAudio
                 string oefPassword = string.Empty;
                 //获取Xml压缩包解压密码
                 oefPassword = ConstVars.DefaultPassword;
-                if (!File.Exists(oefFile) || !_zipFile.ExtractFile(oefFile, templatePath, oefPassword, entryName, ref destFile))
+                if (!File.Exists(oefFile) || !_zipFile.ExtractFile(oefFile, templatePath, oefPassword, entryName, out destFile))
                 {
                     result.ResetResult(false, "暂无考生作答数据!");
                     return;

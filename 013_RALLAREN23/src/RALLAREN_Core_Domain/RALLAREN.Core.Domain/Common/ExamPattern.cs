@@ -6,6 +6,7 @@ namespace RALLAREN.Core.Domain.Common
     public enum ExamPattern
     {
         Official=0,
-        Simulative=1
+        Simulative=1,
+        Randpattern=2//随到随考
     }
 }

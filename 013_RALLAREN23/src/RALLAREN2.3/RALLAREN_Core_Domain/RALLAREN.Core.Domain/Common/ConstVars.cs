@@ -1,0 +1,31 @@
+namespace RALLAREN.Core.Domain.Common
+{
+    /// <summary>
+    /// 系统常量
+    /// </summary>
+    public static class ConstVars
+    {
+        /// <summary>
+        /// 默认密码（ExamInfo库、答卷包）
+        /// </summary>
+        public const string DefaultPassword = "RALLAREN@2.3";
+
+        /// <summary>
+        /// 任务库、资源库密码
+        /// </summary>
+        public const string DefaultSqlitePassword = "RALLAREN#db3";
+
+        /// <summary>
+        /// 命令通道端口
+        /// </summary>
+        public const int CmdChannelPort = 9528;
+
+        /// <summary>
+        /// 应用设置
+        /// </summary>
+        public static class AppSettings
+        {
+            public static ExamPattern ExamPattern = ExamPattern.Official;
+        }
+    }
+}
