@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using RALLAREN.Core.Core;
+using RALLAREN.Core.Domain.Common;
+using RALLAREN.Core.Utilities.DataAccess;
+using RALLAREN.Tools.Seed;
+using UTBase.Core;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RALLAREN.Tests
+{
+    /// <summary>
+    /// Boots the program through its own start code on freshly seeded data in a temp root.
+    /// </summary>
+    public sealed class TestApp : IDisposable
+    {
+        public string Root { get; private set; }
+        public AppCore Core { get; private set; }
+        public GlobalVars Vars { get { return (GlobalVars)Core.AppConfig; } }
+
+        public TestApp() : this(null)
+        {
+        }
+
+        /// <param name="beforeStart">changes the seeded root before the program starts</param>
+        public TestApp(Action<TestApp> beforeStart)
+        {
+            Root = Path.Combine(Path.GetTempPath(), "rallaren-" + Guid.NewGuid().ToString("N"));
+            SeedTool.Run(Root);
+            ExamInfoSql("update Configuration set Value='127.0.0.1' where Key='EmmServiceIP'");
+            if (beforeStart != null)
+            {
+                beforeStart(this);
+            }
+            Core = Program.Start();
+        }
+
+        public string TaskDbFile
+        {
+            get { return Path.Combine(Root, "exam_data", SeedTool.ManagerCenterId, SeedTool.TaskId, "Task.db3"); }
+        }
+
+        /// <summary>Runs SQL on the task DB through the project's SQliteHelper.</summary>
+        public object TaskSql(string sql, params object[] p)
+        {
+            using (var helper = new SQliteHelper(TaskDbFile, ConstVars.DefaultSqlitePassword))
+            {
+                return helper.ExecuteScalar(sql, p);
+            }
+        }
+
+        public object ExamInfoSql(string sql, params object[] p)
+        {
+            using (var helper = new SQliteHelper(Path.Combine(Root, "Data", "ExamInfo.db3"), ConstVars.DefaultPassword))
+            {
+                return helper.ExecuteScalar(sql, p);
+            }
+        }
+
+        /// <summary>Sends a notice to a plugin as the other plugins and the exam clients do.</summary>
+        public NoticeResult Notify(string plugin, object key, object data = null)
+        {
+            return Core.FindPlugin(plugin).SyncNotify(null, new AppNoticeContent(Convert.ToInt32(key), data));
+        }
+
+        public T Utility<T>(string name) where T : class
+        {
+            return Core.FindUtility(name) as T;
+        }
+
+        public void Dispose()
+        {
+            Core.ExitApplication();
+            Core.Dispose();
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
