@@ -8,7 +8,6 @@
  */
 #include <math.h>
 #include <stdio.h>
-#include <stdlib.h>
 
 #if defined(__i386__)
 #define WINAPI __attribute__((stdcall))
@@ -54,16 +53,19 @@ EXPORT int WINAPI IIFRDDestroyInst(void *inst) { (void)inst; return MOK; }
 EXPORT int WINAPI IIFRVDestroyInst(void *inst) { (void)inst; return MOK; }
 
 /*
- * Reads imageFile and returns a malloc'ed vector of FEA_DIM floats in *fea
- * (*feaSize = size in bytes). The memory is owned by the caller.
+ * Reads imageFile and returns a vector of FEA_DIM floats in *fea
+ * (*feaSize = size in bytes). The memory is owned by the engine (the callers
+ * never free it): it stays valid until the next call on the same thread.
  */
+static __thread float fea_buf[FEA_DIM];
+
 EXPORT int WINAPI IIFRVGetFea(void *rd, void *rv, const char *imageFile, float **fea, int *feaSize)
 {
     double hist[FEA_DIM] = {0};
     unsigned char buf[65536];
     size_t n, i, total = 0;
     double norm = 0.0;
-    float *out;
+    float *out = fea_buf;
     FILE *fp;
 
     (void)rd;
@@ -89,9 +91,6 @@ EXPORT int WINAPI IIFRVGetFea(void *rd, void *rv, const char *imageFile, float *
         norm += hist[i] * hist[i];
     norm = sqrt(norm);
 
-    out = (float *)malloc(FEA_DIM * sizeof(float));
-    if (out == NULL)
-        return MERR_INVALID_PARAM;
     for (i = 0; i < FEA_DIM; i++)
         out[i] = (float)(hist[i] / norm);
 
