@@ -550,7 +550,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     var exameeAnserPackage = _globalVars.AppDirs.GetOefFile(examineeInfo.ExamineeId);
                     if (File.Exists(exameeAnserPackage))
                     {
-                        var backPackage = Path.Combine(exameeAnserPackage.Substring(0, exameeAnserPackage.LastIndexOf("\\")), string.Format("{0}.oef_{1}", examineeInfo.ExamineeId, DateTime.Now.ToString("yyyyMMddHHmmss")));
+                        var backPackage = Path.Combine(exameeAnserPackage.Substring(0, exameeAnserPackage.LastIndexOf(Path.DirectorySeparatorChar)), string.Format("{0}.oef_{1}", examineeInfo.ExamineeId, DateTime.Now.ToString("yyyyMMddHHmmss")));
                         File.Copy(exameeAnserPackage, backPackage);
                     }
                 }
