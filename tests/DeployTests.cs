@@ -29,7 +29,6 @@ namespace RALLAREN.Tests
                 File.WriteAllText(Path.Combine(app.Root, "Deploy", Setup), "setup");
                 File.WriteAllText(Path.Combine(app.Root, "Deploy", Update), "update");
                 File.WriteAllText(Path.Combine(app.Root, "Config", "ExamClientMap.txt"), Map);
-                app.ExamInfoSql("update TaskList set ExamRoom='R01'"); // as delivered; the seed leaves it empty
             });
 
             public void Dispose()

@@ -54,6 +54,7 @@ namespace RALLAREN.Tools.Seed
             examInfo.InsertTaskRecord(new TaskInfo { ManagerCenterId = ManagerCenterId, TaskId = TaskId, TaskName = "2026英语口语考试", ExamMachineCount = 30, ExamineeCount = Examinees.Length, Type = TaskType.User, PaperStatus = true });
             examInfo.SetCurrentTask(TaskId);
             examInfo.CloseConnection();
+            Execute(dirs.ExamInfoDb3Path, ConstVars.DefaultPassword, "update TaskList set ExamRoom='R01', VenueName='V01' where TaskId='" + TaskId + "';");
 
             dirs.SetCurrentTask(ManagerCenterId, TaskId);
             CreateDb(dirs.GetTaskDbFile(), "Task.sql", ConstVars.DefaultSqlitePassword);
