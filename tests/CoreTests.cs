@@ -58,6 +58,23 @@ namespace RALLAREN.Tests
             }).ToArray();
         }
 
+        /// <summary>Runs the action with Console.Out captured; returns what it wrote.</summary>
+        private static string CaptureOut(Action action)
+        {
+            var original = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(original);
+            }
+            return output.ToString();
+        }
+
         /// <summary>Sends a system notice to the core as the plugins do (IndyHttp's start failure).</summary>
         private NoticeResult NotifyCore(int key, string text)
         {
@@ -104,19 +121,8 @@ namespace RALLAREN.Tests
         [Fact]
         public void ShowMessage_IsShownByTheMessageBox()
         {
-            var original = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                var result = NotifyCore(AppNoticeType.ShowMessage, "考场网络已断开");
-                Assert.True(result.Result);
-            }
-            finally
-            {
-                Console.SetOut(original);
-            }
-            Assert.Contains("考场网络已断开", output.ToString());
+            string output = CaptureOut(() => Assert.True(NotifyCore(AppNoticeType.ShowMessage, "考场网络已断开").Result));
+            Assert.Contains("考场网络已断开", output);
         }
 
         [Theory]
@@ -124,23 +130,19 @@ namespace RALLAREN.Tests
         [InlineData("n\n", false)]
         public void AskQuestion_ReturnsTheAnswer(string answer, bool expected)
         {
-            var originalIn = Console.In;
-            var originalOut = Console.Out;
-            var output = new StringWriter();
+            var original = Console.In;
             Console.SetIn(new StringReader(answer));
-            Console.SetOut(output);
+            NoticeResult result = null;
             try
             {
-                var result = NotifyCore(AppNoticeType.AskQuestion, "是否结束本场考试？");
-                Assert.True(result.Result);
-                Assert.Equal(expected, result.ResultObj);
+                Assert.Contains("是否结束本场考试？", CaptureOut(() => result = NotifyCore(AppNoticeType.AskQuestion, "是否结束本场考试？")));
             }
             finally
             {
-                Console.SetIn(originalIn);
-                Console.SetOut(originalOut);
+                Console.SetIn(original);
             }
-            Assert.Contains("是否结束本场考试？", output.ToString());
+            Assert.True(result.Result);
+            Assert.Equal(expected, result.ResultObj);
         }
 
         [Fact]
@@ -163,22 +165,15 @@ namespace RALLAREN.Tests
         [Fact]
         public void IndyHttp_WithoutHttpS_ShowsTheFailureAndExits()
         {
-            var original = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
+            string output = CaptureOut(() =>
             {
                 using (var app = new TestApp(a => File.Delete(Path.Combine(a.Root, "Tools", "IndyHttp", "HttpS.exe"))))
                 {
                     Assert.True(app.Core.IsExited);
                 }
-            }
-            finally
-            {
-                Console.SetOut(original);
-            }
-            Assert.Contains("启动Http部署服务失败：", output.ToString());
-            Assert.Contains("HttpS.exe", output.ToString());
+            });
+            Assert.Contains("启动Http部署服务失败：", output);
+            Assert.Contains("HttpS.exe", output);
         }
     }
 }
