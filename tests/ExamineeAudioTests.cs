@@ -272,5 +272,14 @@ namespace RALLAREN.Tests
             Assert.Equal(new[] { "Q2.wav", "x", "y" }, new[] { detail["Q2"].Answer, detail["Q3"].Answer, detail["Q5"].Answer });
             Assert.Equal(new Dictionary<string, string> { { "O", "r1" } }, AnswerXmlInfo.GetRandomInfo(root.DocumentElement));
         }
+
+        [Fact]
+        public void SynchroTimeStruct_LastsTheLongerOfMinimumAndParts()
+        {
+            var sync = new SynchroTimeStruct { PromptTime = 3, ItemPromptTime = 4, ItemsTime = 20, ExTime = 2, MinDuration = 10 };
+            Assert.Equal(29, sync.SynchroTime);
+            sync.MinDuration = 40;
+            Assert.Equal(40, sync.SynchroTime);
+        }
     }
 }
