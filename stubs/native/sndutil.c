@@ -307,6 +307,22 @@ bad:
     return NULL;
 }
 
+/* wav_open for a UTF-16 path handed in by the caller; *fileLen starts at 0. */
+static FILE *wav_open_u16(const u16char *file, int *fileLen, struct wav_info *info)
+{
+    char *path;
+    FILE *fp;
+
+    if (fileLen != NULL)
+        *fileLen = 0;
+    if (file == NULL || fileLen == NULL)
+        return NULL;
+    path = u16_to_utf8(file);
+    fp = wav_open(path, info);
+    free(path);
+    return fp;
+}
+
 /* Duration in milliseconds, rounded up, at least 1 for non-empty data. */
 static int wav_duration_ms(const struct wav_info *info)
 {
@@ -475,16 +491,9 @@ EXPORT int WINAPI GetParam(const u16char *key, u16char *value, int *len)
 EXPORT int WINAPI Play(const u16char *file, int *fileLen, void *pUserData)
 {
     struct wav_info info;
-    char *path;
     FILE *fp;
 
-    if (fileLen != NULL)
-        *fileLen = 0;
-    if (file == NULL || fileLen == NULL)
-        return 0;
-    path = u16_to_utf8(file);
-    fp = wav_open(path, &info);
-    free(path);
+    fp = wav_open_u16(file, fileLen, &info);
     if (fp == NULL)
         return 0;
     fclose(fp);
@@ -504,16 +513,10 @@ EXPORT int WINAPI Stop(void)
 EXPORT int WINAPI Scanfile(const u16char *file, int *fileLen, void *pUserData)
 {
     struct wav_info info;
-    char *path, *wave;
+    char *wave;
     FILE *fp;
 
-    if (fileLen != NULL)
-        *fileLen = 0;
-    if (file == NULL || fileLen == NULL)
-        return 0;
-    path = u16_to_utf8(file);
-    fp = wav_open(path, &info);
-    free(path);
+    fp = wav_open_u16(file, fileLen, &info);
     if (fp == NULL)
         return 0;
     *fileLen = (wav_duration_ms(&info) + 99) / 100;
