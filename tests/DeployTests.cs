@@ -77,6 +77,15 @@ namespace RALLAREN.Tests
         }
 
         [Fact]
+        public void DeployFtp_ServesTheSetupFileToTheConfiguredUserOnly()
+        {
+            var ftp = (FtpInfo)Deploy(Notice4Deploy.GetClientFtpInfo).ResultObj;
+            Assert.Equal("setup", System.Text.Encoding.ASCII.GetString(TestApp.Ftp(ftp, ftp.Path, WebRequestMethods.Ftp.DownloadFile)));
+            var refused = Assert.Throws<WebException>(() => TestApp.Ftp(ftp, ftp.Path, WebRequestMethods.Ftp.DownloadFile, null, "wrong"));
+            Assert.Equal(FtpStatusCode.NotLoggedIn, ((FtpWebResponse)refused.Response).StatusCode);
+        }
+
+        [Fact]
         public void E3_GetEcpId_MappedNumberElseFirstFreeAppended()
         {
             Assert.Equal("06", Deploy(Notice4Deploy.GetEcpId, new[] { "00-1B-7B-27-C9-76" }).ResultObj);
@@ -339,6 +348,8 @@ namespace RALLAREN.Tests
         {
             var taken = new TcpListener(IPAddress.Any, 2121);
             try { taken.Start(); } catch (SocketException) { }
+            int next;
+            IpAddressHelper.FindFirstFreePort(new[] { "2122", "2123", "2124", "2125" }, out next);
             using (var app = new TestApp(a =>
             {
                 a.ExamInfoSql("update Configuration set Value='localhost' where Key='EmmServiceIP'");
@@ -348,8 +359,6 @@ namespace RALLAREN.Tests
                 taken.Stop();
                 string ip = IpAddressHelper.GetIpAddressList().Find(i => i != "127.0.0.1") ?? "127.0.0.1";
                 var ftp = (FtpInfo)app.Notify("IndyFtp", Notice4IndyFtp.GetExamDataFtp).ResultObj;
-                int next;
-                IpAddressHelper.FindFirstFreePort(new[] { "2122", "2123", "2124", "2125" }, out next);
                 Assert.Equal(new object[] { ip, next }, new object[] { ftp.IP, ftp.Port });
                 Assert.Equal(ip, ((HttpInfo)app.Notify("IndyHttp", Notice4IndyHttp.GetDeployHttp).ResultObj).IP);
                 var upgrade = (ClientVersionInfo)app.Notify("Deploy", Notice4Deploy.GetClientUpgradeInfo).ResultObj;

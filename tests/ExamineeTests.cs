@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using Newtonsoft.Json;
 using RALLAREN.Core.Domain.Common;
 using RALLAREN.Core.Domain.Model;
@@ -118,6 +120,26 @@ namespace RALLAREN.Tests
                 lrd = (LoginResponseDetail)Login(app, "20260103", 3).ResultObj;
                 Assert.Equal("pg2026", lrd.AnswerPassWord);
                 Assert.Equal("P002", lrd.PaperCode);
+            }
+        }
+
+        [Fact]
+        public void ExamDataFtp_ServesThePaperAndTakesTheAnswerAsAnExamClientDoes()
+        {
+            using (var app = new TestApp())
+            {
+                var lrd = (LoginResponseDetail)Login(app, "20260101", 1).ResultObj;
+                Assert.Equal(File.ReadAllBytes(Path.Combine(app.Vars.AppDirs.ExamDataPath, lrd.PaperFtpInfo.Path)),
+                             TestApp.Ftp(lrd.PaperFtpInfo, lrd.PaperFtpInfo.Path, WebRequestMethods.Ftp.DownloadFile));
+                string dir = "";
+                foreach (string part in lrd.AnswerFtpInfo.Path.Split('/'))
+                {
+                    dir += part + "/";
+                    try { TestApp.Ftp(lrd.AnswerFtpInfo, dir, WebRequestMethods.Ftp.MakeDirectory); } catch (WebException) { }
+                }
+                TestApp.Ftp(lrd.AnswerFtpInfo, dir + "20260101.oef", WebRequestMethods.Ftp.UploadFile, Encoding.ASCII.GetBytes("123456789"));
+                Assert.True((bool)Examinee(app, Notice4Examinee.VerifyAnswer, new Dictionary<string, string>
+                    { { "TaskID", "T2026" }, { "BatchNum", "1" }, { "ExamineeID", "20260101" }, { "CrcCode", "CBF43926" } }).ResultObj);
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using RALLAREN.Core.Domain.Model;
 using RALLAREN.Core.Core;
 using RALLAREN.Core.Domain.Common;
 using RALLAREN.Core.Utilities.DataAccess;
@@ -63,6 +65,27 @@ namespace RALLAREN.Tests
         public NoticeResult Notify(string plugin, object key, object data = null)
         {
             return Core.FindPlugin(plugin).SyncNotify(null, new AppNoticeContent(Convert.ToInt32(key), data));
+        }
+
+        /// <summary>Sends one FTP request to the server an FtpInfo names, as an exam client does.</summary>
+        public static byte[] Ftp(FtpInfo ftp, string path, string method, byte[] upload = null, string password = null)
+        {
+            var request = (FtpWebRequest)WebRequest.Create(string.Format("ftp://{0}:{1}/{2}", ftp.IP, ftp.Port, path));
+            request.Method = method;
+            request.Credentials = new NetworkCredential(ftp.UserName, password ?? ftp.Password);
+            if (upload != null)
+            {
+                using (Stream s = request.GetRequestStream())
+                {
+                    s.Write(upload, 0, upload.Length);
+                }
+            }
+            using (var response = request.GetResponse())
+            using (var body = new MemoryStream())
+            {
+                response.GetResponseStream().CopyTo(body);
+                return body.ToArray();
+            }
         }
 
         public T Utility<T>(string name) where T : class

@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Xml;
+using FubarDev.FtpServer;
+using FubarDev.FtpServer.AccountManagement;
+using FubarDev.FtpServer.FileSystem.DotNet;
+using Microsoft.Extensions.DependencyInjection;
 using UTBase;
 using UTBase.Core;
 using UTBase.Plugins;
@@ -18,6 +23,9 @@ namespace RALLAREN.Core.Plugins.IndyFtp
     {
         private IGlobalVars _globalVars;
         private FtpInfo _ftp;
+        private FtpInfo _examDataFtp;
+        private FtpInfo _deployFtp;
+        private readonly List<ServiceProvider> _servers = new List<ServiceProvider>();
 
         protected override void OnInitConfigObject(AppConfigObject cfgObj)
         {
@@ -50,17 +58,12 @@ namespace RALLAREN.Core.Plugins.IndyFtp
                     _ftp.IP = ipAddress.Find(ip => ip != "127.0.0.1") ?? "127.0.0.1";
                 }
 
-                int port;
-                if (!IpAddressHelper.FindFirstFreePort(ftpNode.GetAttribute("port").Split(','), out port))
-                {
-                    throw new Exception("系统FTP服务的端口被占用，FTP服务暂时不可用！");
-                }
-                _ftp.Port = port;
-                Core.Log(LoggerType.Info, "[IndyFtp] :: FTP服务IP为{0},端口为:{1}", _ftp.IP, _ftp.Port);
+                string[] ports = ftpNode.GetAttribute("port").Split(',');
+                _examDataFtp = StartFtpServer(ports, _globalVars.AppDirs.ExamDataPath);
+                _deployFtp = StartFtpServer(ports, _globalVars.AppDirs.DeployPath);
             }
             catch (Exception ex)
             {
-                _ftp = null;
                 Core.Log(LoggerType.Error, "[IndyFtp] :: 初始化FTP服务失败!{0}", ex.Message);
             }
         }
@@ -70,10 +73,10 @@ namespace RALLAREN.Core.Plugins.IndyFtp
             switch (content.Key)
             {
                 case (int)Notice4IndyFtp.GetExamDataFtp:
-                    result.ResetResult(_ftp != null, "", CreateFtpInfo(_globalVars.AppDirs.ExamDataPath));
+                    result.ResetResult(_examDataFtp != null, "", _examDataFtp);
                     break;
                 case (int)Notice4IndyFtp.GetDeployFtp:
-                    result.ResetResult(_ftp != null, "", CreateFtpInfo(_globalVars.AppDirs.DeployPath));
+                    result.ResetResult(_deployFtp != null, "", _deployFtp);
                     break;
                 default:
                     base.OnProcessAppNotice(sender, content, ref result);
@@ -82,15 +85,41 @@ namespace RALLAREN.Core.Plugins.IndyFtp
         }
 
         /// <summary>
-        /// 以指定根目录创建FTP描述信息
+        /// 在列表中第一个空闲端口上启动以指定目录为根的FTP服务，返回其描述信息
         /// </summary>
-        private FtpInfo CreateFtpInfo(string rootPath)
+        private FtpInfo StartFtpServer(string[] ports, string rootPath)
         {
-            if (_ftp == null)
+            int port;
+            if (!IpAddressHelper.FindFirstFreePort(ports, out port))
             {
-                return null;
+                throw new Exception("系统FTP服务的端口被占用，FTP服务暂时不可用！");
             }
-            return new FtpInfo { IP = _ftp.IP, Port = _ftp.Port, UserName = _ftp.UserName, Password = _ftp.Password, Path = rootPath };
+            var services = new ServiceCollection();
+            services.Configure<DotNetFileSystemOptions>(opt => opt.RootPath = rootPath);
+            services.Configure<FtpServerOptions>(opt => { opt.ServerAddress = _ftp.IP; opt.Port = port; });
+            services.AddFtpServer(builder => builder.UseDotNetFileSystem());
+            services.AddSingleton<IMembershipProvider>(new FtpMembershipProvider(_ftp.UserName, _ftp.Password));
+            ServiceProvider server = services.BuildServiceProvider();
+            server.GetRequiredService<IFtpServerHost>().StartAsync(CancellationToken.None).Wait();
+            if (!server.GetRequiredService<IFtpServer>().Ready)
+            {
+                server.Dispose();
+                throw new Exception(string.Format("FTP服务无法在{0}:{1}上启动！", _ftp.IP, port));
+            }
+            _servers.Add(server);
+            Core.Log(LoggerType.Info, "[IndyFtp] :: FTP服务IP为{0},端口为:{1},根目录为:{2}", _ftp.IP, port, rootPath);
+            return new FtpInfo { IP = _ftp.IP, Port = port, UserName = _ftp.UserName, Password = _ftp.Password, Path = rootPath };
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            foreach (ServiceProvider server in _servers)
+            {
+                server.GetRequiredService<IFtpServerHost>().StopAsync(CancellationToken.None).Wait();
+                server.Dispose();
+            }
+            _servers.Clear();
+            base.Dispose(disposing);
         }
     }
 }
