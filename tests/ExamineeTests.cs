@@ -168,6 +168,7 @@ namespace RALLAREN.Tests
             {
                 Config(app, "LoginVerify", "3");
                 app.TaskSql("update Examinees set FingerFea='FP-'||ExamineeId");
+                app.TaskSql("update Examinees set CardId='C20260102' where ExamineeId='20260102'");
                 Assert.True(Examinee(app, Notice4Examinee.GetCurBatchExamineeList, new Dictionary<string, string> { { "ExamBatchNum", "1" } }).Result);
                 var r = Examinee(app, Notice4Examinee.LoginRequest, new LoginRequestParams { LoginType = LoginVerify.FingerFea, FingerFea = "FP-20260102", EcpID = 2, EcpKey = "K2" });
                 Assert.Equal("20260102", ((ExamineeDetail)r.ResultObj).ExamineeInfo.ExamineeId);
@@ -178,6 +179,10 @@ namespace RALLAREN.Tests
                 app.Notify("Phase", Notice4Phase.BeginExam);
                 Assert.True(Examinee(app, Notice4Examinee.GetCurBatchExamineeList, new Dictionary<string, string> { { "ExamBatchNum", "1" } }).Result);
                 Assert.Equal("20260201", ((ExamineeDetail)Examinee(app, Notice4Examinee.LoginRequest, batch2).ResultObj).ExamineeInfo.ExamineeId);
+                // moved to the current batch by its login, it keeps its finger template
+                Assert.True(Login(app, "20260201", 2, "K2").Result);
+                Assert.True(Examinee(app, Notice4Examinee.GetCurBatchExamineeList, new Dictionary<string, string> { { "ExamBatchNum", "1" } }).Result);
+                Assert.Equal(1, ((ExamineeDetail)Examinee(app, Notice4Examinee.LoginRequest, batch2).ResultObj).ExamineeInfo.BatchNum);
             }
         }
 
@@ -187,7 +192,7 @@ namespace RALLAREN.Tests
             using (var app = new TestApp())
             {
                 Config(app, "LoginVerify", "2");
-                Config(app, "PhotoCheckPassLine", "0.9");
+                app.TaskSql("update Examinees set CardId='C'||ExamineeId");
                 float[] face1 = Enumerable.Range(0, 128).Select(i => (float)(i % 7)).ToArray();
                 float[] face2 = Enumerable.Range(0, 128).Select(i => (float)(i % 2)).ToArray();
                 app.TaskSql("update Examinees set PhotoFea=? where ExamineeId='20260101'", string.Join("|", face1));
@@ -200,6 +205,28 @@ namespace RALLAREN.Tests
                 Assert.Equal("人脸特征对比未通过", r.Message);
             }
         }
+        [Fact]
+        public void Login_RandomArrival_AfterBeginWithTheDefaultAnswerPassword()
+        {
+            using (var app = new TestApp())
+            {
+                ConstVars.AppSettings.ExamPattern = ExamPattern.Randpattern;
+                try
+                {
+                    Config(app, "VerifyPattern", "0");
+                    Assert.Equal("禁止登陆,请等待监考机指令", Login(app, "20260101", 1).Message);
+                    app.Notify("Phase", Notice4Phase.BeginExam);
+                    var lrd = (LoginResponseDetail)Login(app, "20260101", 1).ResultObj;
+                    Assert.Equal(ConstVars.DefaultPassword, lrd.AnswerPassWord);
+                    Assert.NotEqual("", Sql(app, "select Reserve3 from Examinees where ExamineeId='20260101' and BatchNum=1"));
+                }
+                finally
+                {
+                    ConstVars.AppSettings.ExamPattern = ExamPattern.Official;
+                }
+            }
+        }
+
         [Fact]
         public void Logout_ClearsTheLoginRowAndSeat()
         {

@@ -130,4 +130,4 @@ INSERT OR IGNORE INTO Configuration (Key, Value) VALUES ('ExamCategory', '0');
 INSERT OR IGNORE INTO Configuration (Key, Value) VALUES ('LoginVerify', '1');
 INSERT OR IGNORE INTO Configuration (Key, Value) VALUES ('BindSeatCode', '0');
 INSERT OR IGNORE INTO Configuration (Key, Value) VALUES ('VerifyPattern', '2');
-INSERT OR IGNORE INTO Configuration (Key, Value) VALUES ('PhotoCheckPassLine', '1');
+INSERT OR IGNORE INTO Configuration (Key, Value) VALUES ('PhotoCheckPassLine', '0.7');

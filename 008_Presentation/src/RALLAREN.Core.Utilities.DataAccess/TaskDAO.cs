@@ -402,6 +402,7 @@ namespace RALLAREN.Core.Utilities.DataAccess
             examinee.Origin = Convert.ToInt32(dr["Origin"]);
             examinee.CRCCode = dr["CRCCode"].ToString();
             examinee.PhotoFea = dr["PhotoFea"] != null ? dr["PhotoFea"].ToString() : string.Empty;
+            examinee.FingerFea = dr["FingerFea"] != null ? dr["FingerFea"].ToString() : string.Empty;
             examinee.ExamLoginId = dr["CardId"] != null ? dr["CardId"].ToString() : "";
             examinee.ChangedBatch = Convert.ToInt32(dr["ChangedBatch"].ToString());
             examinee.CardId = dr["CardId"].ToString();

@@ -266,7 +266,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     return;
                 }
                 this.Core.Log(LoggerType.Info, "获取指纹识别数据成功:{0}。", examineeInfo.ExamineeId);
-                Login(LoginAction.Request, examineeInfo.ExamineeId, args.EcpID, args.EcpKey, ref result);
+                Login(LoginAction.Request, examineeInfo.ExamLoginId, args.EcpID, args.EcpKey, ref result);
             }
             //人脸识别登录
             if (args.LoginType == LoginVerify.FaceFea)
@@ -306,7 +306,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                         if (score > finalScore)
                         {
                             finalScore = score;
-                            examineeId = item.ExamineeId;
+                            examineeId = item.ExamLoginId;
                         }
                     }
                     double passLine = 1.0;

@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace RALLAREN.Core.Domain.Common
 {
     /// <summary>
@@ -25,7 +27,7 @@ namespace RALLAREN.Core.Domain.Common
         /// </summary>
         public static class AppSettings
         {
-            public static ExamPattern ExamPattern = ExamPattern.Official;
+            public static ExamPattern ExamPattern = (ExamPattern)int.Parse(ConfigurationManager.AppSettings["ExamPattern"] ?? "0");
         }
     }
 }
