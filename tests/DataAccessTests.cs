@@ -107,7 +107,7 @@ namespace RALLAREN.Tests
             Dictionary<string, string> strings;
             Assert.True(locales.GetString("Core.Title", out value));
             Assert.Equal("RALLAREN 监考机", value);
-            Assert.True(locales.GetString("No.Such.Key", out value));
+            Assert.False(locales.GetString("No.Such.Key", out value));
             Assert.Null(value);
             Assert.True(locales.GetStringList("Core", out strings));
             Assert.Equal("退出", strings["Core.Exit"]);
@@ -143,6 +143,7 @@ namespace RALLAREN.Tests
             Assert.Empty(objects);
             Assert.True(locales.GetObjectList(out objects));
             Assert.Single(objects);
+            Assert.False(locales.GetObject("No.Such.Key", out bytes));
         }
 
         [Fact]
@@ -510,10 +511,11 @@ namespace RALLAREN.Tests
 
             using (var db = new SQliteHelper(Path.Combine(Path.GetDirectoryName(app.TaskDbFile), "Resource.db3"), ConstVars.DefaultSqlitePassword))
             {
-                db.ExecuteNonQuery("update PaperGroup set Reserver2='北京,上海' where Code='PG13'");
+                db.ExecuteNonQuery("update PaperGroup set Reserver2='北京,上海', ActiveDeadTime=null, ActiveValidTime=null where Code='PG13'");
                 db.ExecuteNonQuery("insert into Configuration(Key,Value) values('Mode','2')");
             }
             Assert.Equal("PG13", resource.GetPaperGroupByName("上海").Code);
+            Assert.Equal("P13", resource.GetPaperGroup("PG13").PaperInfoList.Single().Code);
             Assert.Null(resource.GetPaperGroupByName("海"));
             Assert.Equal("2", resource.LoadConfig()["Mode"]);
         }

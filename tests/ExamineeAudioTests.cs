@@ -186,10 +186,10 @@ namespace RALLAREN.Tests
             Assert.True(zip.ExtractFile(pkg, one, "pw", "a.txt", out msg));
             Assert.True(File.Exists(Path.Combine(one, "a.txt")));
 
-            // a wrong password extracts nothing: the run is reported, 7za's code tells the failure
-            Assert.True(zip.UnCompress(pkg, wrong, "bad", out rc, out msg));
+            // a wrong password extracts nothing: 7za's error code makes it a failure
+            Assert.False(zip.UnCompress(pkg, wrong, "bad", out rc, out msg));
             Assert.NotEqual(0, rc);
-            zip.ExtractFile(pkg, wrong, "bad", "a.txt", out msg);
+            Assert.False(zip.ExtractFile(pkg, wrong, "bad", "a.txt", out msg));
             Assert.False(File.Exists(Path.Combine(wrong, "a.txt")));
             Assert.False(new ServenZaHelper("/no/such/7za").ExtractFile(pkg, wrong, "pw", "a.txt", out msg));
 

@@ -120,6 +120,12 @@ namespace RALLAREN.Tests
                 lrd = (LoginResponseDetail)Login(app, "20260103", 3).ResultObj;
                 Assert.Equal("pg2026", lrd.AnswerPassWord);
                 Assert.Equal("P002", lrd.PaperCode);
+
+                // no answer password without the dongle: the login fails
+                Config(app, "VerifyPattern", "1");
+                r = Login(app, "20260101", 1);
+                Assert.False(r.Result);
+                Assert.Equal("获取答卷包密码失败！", r.Message);
             }
         }
 

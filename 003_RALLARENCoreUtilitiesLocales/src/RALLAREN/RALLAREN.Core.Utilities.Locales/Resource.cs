@@ -52,7 +52,7 @@ namespace RALLAREN.Core.Utilities.Locales
             {
                 conn.Close();
             }
-            return true;
+            return value != null;
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace RALLAREN.Core.Utilities.Locales
             {
                 conn.Close();
             }
-            return true;
+            return bytes != null;
         }
 
         /// <summary>

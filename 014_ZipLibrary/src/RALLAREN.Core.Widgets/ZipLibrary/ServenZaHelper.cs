@@ -245,7 +245,7 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
                 ExitCode = process.ExitCode;
                 OutPut = StrOutput;
                 process.Close();
-                flag = true;
+                flag = ExitCode == 0;
             }
             catch (Exception ex)
             {

@@ -271,10 +271,10 @@ namespace RALLAREN.Core.Plugins.Examinee
             //人脸识别登录
             if (args.LoginType == LoginVerify.FaceFea)
             {
+                IntPtr loginFaceFea = IntPtr.Zero;
                 try
                 {
                     string examineeId = "";
-                    IntPtr loginFaceFea = IntPtr.Zero;
                     IntPtr matchFaceFea = IntPtr.Zero;
                     int loginFaceFeaLen = 4 * args.FaceFea.Length;
                     loginFaceFea = Marshal.AllocHGlobal(loginFaceFeaLen);
@@ -297,6 +297,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                         cmpFaceFeatParams.LoginFaceFea = loginFaceFea;
                         cmpFaceFeatParams.MatchFaceFea = matchFaceFea;
                         noticeResult = _identifyHandle.SyncNotify(this, new AppNoticeContent((int)Notice4IdentifyCheck.CmpFaceFea, cmpFaceFeatParams));
+                        Marshal.FreeHGlobal(matchFaceFea);
                         if (!noticeResult.Result || noticeResult.ResultObj == null)
                         {
                             result.ResetResult(false, "获取人脸对比分数失败!", null);
@@ -327,6 +328,10 @@ namespace RALLAREN.Core.Plugins.Examinee
                 {
                     this.Core.Log(LoggerType.Error, "[OnLoginRequest] :<人脸识别登录>人脸识别登录处理异常msg:{0}{1}", new object[] { ex.Message, ex.StackTrace });
                     result.ResetResult(false, "人脸特征对比出现异常", null);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(loginFaceFea);
                 }
             }
         }
@@ -647,7 +652,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     if (!nr.Result)
                     {
                         this.Core.Log(LoggerType.Trace, "【加密方式】 获取答卷包密码失败！");
-                        result.ResetResult(true, "获取答卷包密码失败！", "");
+                        result.ResetResult(false, "获取答卷包密码失败！", "");
                         return;
                     }
                     pwd = nr.ResultObj.ToString();

@@ -10,12 +10,12 @@ namespace RALLAREN.Core.Domain.Common
         /// <summary>
         /// 默认密码（ExamInfo库、答卷包）
         /// </summary>
-        public const string DefaultPassword = "RALLAREN@2.3";
+        public static readonly string DefaultPassword = ConfigurationManager.AppSettings["DefaultPassword"];
 
         /// <summary>
         /// 任务库、资源库密码
         /// </summary>
-        public const string DefaultSqlitePassword = "RALLAREN#db3";
+        public static readonly string DefaultSqlitePassword = ConfigurationManager.AppSettings["DefaultSqlitePassword"];
 
         /// <summary>
         /// 命令通道端口
