@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Xml;
 using System.Net;
 using System.Net.Sockets;
@@ -261,6 +262,13 @@ namespace RALLAREN.Tests
             Assert.Equal("capturer photo", File.ReadAllText(Path.Combine(_app.Root, "exam_data", "MC01", "T2026", "Photos", "Capturer", "c3.jpg")));
             Assert.Equal("F3|c3.jpg|PF3", _app.TaskSql("select FingerFea||'|'||Photo||'|'||PhotoFea from Examinees where ExamineeId='20260103'"));
             Assert.False(Directory.Exists(Path.Combine(_app.Root, "Temp")));
+
+            // an export whose photo fails its CRC is refused
+            string zip = CapturerZip("T2026", true);
+            byte[] bytes = File.ReadAllBytes(zip);
+            bytes[Encoding.ASCII.GetString(bytes).IndexOf("capturer photo")] ^= 1;
+            File.WriteAllBytes(zip, bytes);
+            Assert.Equal("导入采集端数据失败", _app.Notify("ClientCapturer", ClientCapturerApp.ImpCapturerInfo, zip).Message);
         }
 
         [Theory]
