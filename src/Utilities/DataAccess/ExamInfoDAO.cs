@@ -121,8 +121,8 @@ namespace RALLAREN.Core.Utilities.DataAccess
             string sql = @"Insert Into TaskList (ManagerCenterId, TaskId, TaskName, TaskDate, TaskPath, 
             ExamMachineCount, ExamineeCount, Type, PaperStatus) Values (?,?,?,?,?,?,?,?,?)";
             _helper.ExecuteNonQuery(sql, taskRecord.ManagerCenterId, taskRecord.TaskId,
-                taskRecord.TaskName, DateTime.Now.ToString(), string.Empty, Convert.ToInt32(taskRecord.ExamMachineCount),
-                Convert.ToInt32(taskRecord.ExamineeCount), taskRecord.Type, taskRecord.PaperStatus ? 1 : 0);
+                taskRecord.TaskName, DateTime.Now.ToString(), string.Empty, taskRecord.ExamMachineCount,
+                taskRecord.ExamineeCount, taskRecord.Type, taskRecord.PaperStatus ? 1 : 0);
         }
 
         public TaskInfo GetTaskByName(string taskName)
