@@ -112,9 +112,9 @@ namespace RALLAREN.Core.Utilities.DataAccess
 
                     pgi.PaperInfoList = new List<PaperInfo>();
                     sql = string.Format("select * from PaperList where GroupID='{0}'", pgi.ID);
-                    using (DataSet Dset2 = _resDbHelper.ExecuteDataset(sql))
+                    using (DataSet ds2 = _resDbHelper.ExecuteDataset(sql))
                     {
-                        foreach (DataRow dr2 in Dset2.Tables[0].Rows)
+                        foreach (DataRow dr2 in ds2.Tables[0].Rows)
                         {
                             PaperInfo pi = new PaperInfo();
                             pi.ID = Convert.ToInt32(dr2["ID"]);
@@ -316,22 +316,22 @@ namespace RALLAREN.Core.Utilities.DataAccess
         {
             string sql = "select * from PaperGroup where Reserver2 like ?";
             DataSet ds = _resDbHelper.ExecuteDataset(sql, "%" + name + "%");
-            PaperGroupInfo test = null;
+            PaperGroupInfo pgi = null;
             if (ds.Tables[0].Rows.Count > 0)
             {
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
                     string str = dr["Reserver2"].ToString();
-                    List<string> temp = new List<string>(str.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries));
-                    if (temp.Contains(name))
+                    List<string> names = new List<string>(str.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries));
+                    if (names.Contains(name))
                     {
-                        test = ConvertPaperGroup(dr);
+                        pgi = ConvertPaperGroup(dr);
                         break;
                     }
                 }
             }
 
-            return test;
+            return pgi;
         }
 
         #endregion
