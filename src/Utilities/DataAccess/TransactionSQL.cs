@@ -50,20 +50,20 @@ namespace RALLAREN.Core.Utilities.DataAccess
         /// <param name="obj">Parameter</param>
         public void Add(Object obj)
         {
-            List<Object> o;
+            List<Object> firstRow;
             if (Params.Count == 0)
             {
-                o = new List<Object>();
+                firstRow = new List<Object>();
             }
             else
             {
-                o = Params[0] as List<Object> ?? new List<Object>(Params[0] ?? Enumerable.Empty<Object>());
+                firstRow = Params[0] as List<Object> ?? new List<Object>(Params[0] ?? Enumerable.Empty<Object>());
             }
-            o.Add(obj);
+            firstRow.Add(obj);
             if (Params.Count == 0)
-                Params.Add(o);
+                Params.Add(firstRow);
             else
-                Params[0] = o;
+                Params[0] = firstRow;
         }
         #endregion
     }
