@@ -57,13 +57,13 @@ namespace RALLAREN.Core.Plugins.Deploy
 
             //初始化，从整合配置文件的变量读取FTP的信息及HTTP的信息
             _ftpPlugin = this.Core.FindPlugin("IndyFtp", "IndyFtp", 2001);
-            var result = _ftpPlugin.SyncNotify(this, new AppNoticeContent(150003, null, null));
+            var result = _ftpPlugin.SyncNotify(this, new AppNoticeContent((int)Notice4IndyFtp.GetDeployFtp, null, null));
             if (result.Result && result.ResultObj != null)
             {
                 _deployFtp = result.ResultObj as FtpInfo;
             }
 
-            result = _ftpPlugin.SyncNotify(this, new AppNoticeContent(150002, null, null));
+            result = _ftpPlugin.SyncNotify(this, new AppNoticeContent((int)Notice4IndyFtp.GetExamDataFtp, null, null));
             if (result.Result && result.ResultObj != null)
             {
                 _examdataFtp = result.ResultObj as FtpInfo;
@@ -71,7 +71,7 @@ namespace RALLAREN.Core.Plugins.Deploy
 
             //获取Http插件中的数据
             _httpPlugin = this.Core.FindPlugin("IndyHttp", "IndyHttp", 2001);
-            result = _httpPlugin.SyncNotify(this, new AppNoticeContent(160002, null, null));
+            result = _httpPlugin.SyncNotify(this, new AppNoticeContent((int)Notice4IndyHttp.GetDeployHttp, null, null));
             if (result.Result && result.ResultObj != null)
             {
                 _deployHttp = result.ResultObj as HttpInfo;
