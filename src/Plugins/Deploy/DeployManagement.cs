@@ -303,8 +303,7 @@ namespace RALLAREN.Core.Plugins.Deploy
         {
             try
             {
-                var obj = Core.FindUtility("ExamInfoDAO");
-                var dao = obj as IExamInfoBiz;
+                var dao = Core.FindUtility("ExamInfoDAO") as IExamInfoBiz;
                 dao.SetServiceIP(localIp);
                 result.ResetResult(true, "设置成功！", localIp);
             }

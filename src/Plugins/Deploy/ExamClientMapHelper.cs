@@ -52,8 +52,7 @@ namespace RALLAREN.Core.Plugins.Deploy
         /// </summary>
         public void Append(string[] keys, string value)
         {
-            Action<ActionEventArgs> mountback = AppendToMapping;
-            WriteMap(keys, value, mountback);
+            WriteMap(keys, value, AppendToMapping);
         }
         /// <summary>
         /// 对映射化达式文本的写操作
