@@ -27,10 +27,9 @@ namespace RALLAREN.Core.Plugins.Shell
         protected override void OnProcessAppNotice(PluginHandle sender, AppNoticeContent content,
             ref UTBase.Core.AppNoticeResult result)
         {
-            int noticeKey = content.Key  ;
-            switch (noticeKey)
+            switch (content.Key)
             {
-                case 90002:
+                case (int)Notice4AllPlugin.MessageChannelOk:
                     OnMessageChannelOk();
                     break;
                 default:
