@@ -64,8 +64,7 @@ namespace RALLAREN.Core.Plugins.IndyHttp
                 _deployHttp = new HttpInfo();
 
                 // 数据库的ip优先于本机ip
-                IUtility utilirt = Core.FindUtility("ExamInfoDAO");
-                IExamInfoBiz examInfoBiz = utilirt as IExamInfoBiz;
+                IExamInfoBiz examInfoBiz = Core.FindUtility("ExamInfoDAO") as IExamInfoBiz;
                 string serviceIp = examInfoBiz.GetServiceIP().Replace(" ", "");
 
                 if (IpAddressHelper.IsIp(serviceIp))
@@ -112,8 +111,7 @@ namespace RALLAREN.Core.Plugins.IndyHttp
 
         protected override void OnProcessAppNotice(PluginHandle sender, UTBase.Core.AppNoticeContent content, ref UTBase.Core.AppNoticeResult result)
         {
-            int key = content.Key;
-            if (key == 160002)
+            if (content.Key == (int)Notice4IndyHttp.GetDeployHttp)
             {
                 result.ResetResult(true, "", _deployHttp);
             }
