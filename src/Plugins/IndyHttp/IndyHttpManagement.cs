@@ -103,8 +103,8 @@ namespace RALLAREN.Core.Plugins.IndyHttp
                 this.Core.Log(LoggerType.Info, "[IndyHTTP] :: 启动Http失败!{0}", ex.StackTrace);
 
                 //退出系统
-                var notix = new UTBase.Core.AppNotice(NoticeType.System, 0, this, null, new UTBase.Core.AppNoticeContent(1, "启动Http部署服务失败：" + ex.Message, null));
-                this.Core.SyncNotify(notix);
+                var notice = new UTBase.Core.AppNotice(NoticeType.System, 0, this, null, new UTBase.Core.AppNoticeContent(UTBase.Core.AppNoticeType.ShowMessage, "启动Http部署服务失败：" + ex.Message, null));
+                this.Core.SyncNotify(notice);
                 this.Core.ExitApplication();
             }
         }
