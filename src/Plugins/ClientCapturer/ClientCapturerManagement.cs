@@ -86,7 +86,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
             this.Core.Log(LoggerType.Info, "[ClientCapturer]采集端获取FTP信息");
             try
             {
-                NoticeResult nresult = this._taskHandle.SyncNotify(this, new AppNoticeContent(70007, null));
+                NoticeResult nresult = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetCurrentTask, null));
                 if (!nresult.Result || nresult.ResultObj == null)
                 {
                     result.ResetResult(false, "获取任务信息失败!");
@@ -101,7 +101,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
                     }
                 }
 
-                nresult = this._ftpHandle.SyncNotify(this, new AppNoticeContent(150002, null));
+                nresult = this._ftpHandle.SyncNotify(this, new AppNoticeContent((int)Notice4IndyFtp.GetExamDataFtp, null));
                 if (nresult.Result && nresult.ResultObj != null)
                 {
                     var ftpinfo = nresult.ResultObj as FtpInfo;
@@ -135,7 +135,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
             {
                 if (infos.Students.Count > 0)
                 {
-                    NoticeResult nresult = this._taskHandle.SyncNotify(this, new AppNoticeContent(70007, null));
+                    NoticeResult nresult = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetCurrentTask, null));
                     if (!nresult.Result || nresult.ResultObj == null)
                     {
                         result.ResetResult(false, "获取任务信息失败!");
@@ -223,7 +223,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
 
                 #region 进一步验证
 
-                NoticeResult nresult = this._taskHandle.SyncNotify(this, new AppNoticeContent(70007, null));
+                NoticeResult nresult = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetCurrentTask, null));
                 if (!nresult.Result || nresult.ResultObj == null)
                 {
                     throw new Exception("获取任务信息失败!");
