@@ -171,19 +171,19 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
         {
             this.Core.Log(LoggerType.Info, "[ClientCapturer]导入采集端数据{0}", filePath);
 
-            string tempfile = this._globalVars.AppDirs.TempDataPath;
+            string tempPath = this._globalVars.AppDirs.TempDataPath;
 
             try
             {
-                if (!Directory.Exists(tempfile))
+                if (!Directory.Exists(tempPath))
                 {
-                    Directory.CreateDirectory(tempfile);
+                    Directory.CreateDirectory(tempPath);
                 }
                 var newname = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-                var zipfile = Path.Combine(tempfile, newname + ".zip");
+                var zipfile = Path.Combine(tempPath, newname + ".zip");
                 File.Copy(filePath, zipfile);
 
-                var unzipPath = Path.Combine(tempfile, newname);//解压存放的路径，而压缩文件放在临时文件里
+                var unzipPath = Path.Combine(tempPath, newname);//解压存放的路径，而压缩文件放在临时文件里
 
                 string outmsg = string.Empty;
                 int exitcode = -1;
@@ -201,7 +201,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
                 var dbpath = fileinfos[0].FullName;
                 var photospath = fileinfos[0].DirectoryName;
 
-                var tempfile2 = this._globalVars.AppDirs.GetTaskDbFile();//导入前要把本机数据库关闭后导入，最后再切回本机数据库
+                var taskDbFile = this._globalVars.AppDirs.GetTaskDbFile();//导入前要把本机数据库关闭后导入，最后再切回本机数据库
 
                 var old_cfg = new Dictionary<string, string>();
                 var need_cap_syncs = new List<CapturerStudentInfo>();
@@ -212,12 +212,12 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
                     old_cfg = this._taskBiz.GetTaskConfig();
                     need_cap_syncs = this._taskBiz.GetNeedSyncExaminee();
                     this._taskBiz.CloseConnection();
-                    this._taskBiz.SetTaskConnection(tempfile2);
+                    this._taskBiz.SetTaskConnection(taskDbFile);
                 }
                 catch (Exception ex)
                 {
                     this._taskBiz.CloseConnection();
-                    this._taskBiz.SetTaskConnection(tempfile2);
+                    this._taskBiz.SetTaskConnection(taskDbFile);
                     throw ex;
                 }
 
@@ -288,8 +288,8 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
                 
                 try
                 {
-                    if (Directory.Exists(tempfile))
-                    { Directory.Delete(tempfile, true); }
+                    if (Directory.Exists(tempPath))
+                    { Directory.Delete(tempPath, true); }
                 }
                 catch { }
                 result.ResetResult(true, "导入采集端数据成功!");
@@ -299,8 +299,8 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
                 this.Core.Log(LoggerType.Error, "[ClientCapturer]导入采集端数据失败!{0}\r\n{1}", ex.Message, ex.StackTrace);
                 try
                 {
-                    if (Directory.Exists(tempfile))
-                    { Directory.Delete(tempfile, true); }
+                    if (Directory.Exists(tempPath))
+                    { Directory.Delete(tempPath, true); }
                 }
                 catch { }
                 result.ResetResult(false, "导入采集端数据失败");
