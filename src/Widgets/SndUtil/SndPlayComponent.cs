@@ -136,7 +136,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
         {
             int lret = 0;
             lret = SndUtilImport.SetParam(key, value);
-            if (lret != (int)1)
+            if (lret != 1)
             {
                 throw new Exception("SndUtilImport,SetParam Failed");
             }
@@ -150,7 +150,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             fileLen = 0;
             IntPtr pUserData = Marshal.StringToHGlobalUni(fileName);
             lRet = SndUtilImport.Autogain(fileName, ref fileLen, pUserData);
-            if (lRet != (int)1)
+            if (lRet != 1)
             {
                 throw new Exception("SndUtilImport,sndAutogain Failed");
             }
@@ -162,7 +162,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             fileLen = 6000;
             IntPtr pUserData = (IntPtr)0;
             lRet = SndUtilImport.Gainfile(fileName, ref fileLen, pUserData);
-            if (lRet != (int)1)
+            if (lRet != 1)
             {
                 throw new Exception("SndUtilImport,sndGainfile Failed");
             }
@@ -173,7 +173,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             fileLen = 10000;
             IntPtr pUserData = IntPtr.Zero;
             lRet = SndUtilImport.Audiocheck(fileName, ref fileLen, pUserData);
-            if (lRet != (int)1)
+            if (lRet != 1)
             {
                 throw new Exception("SndUtilImport,Audiocheck Failed");
             }
@@ -191,7 +191,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
 
             sRet = Encoding.Unicode.GetString(value, 0, len * 2);
 
-            if (lret != (int)0)
+            if (lret != 0)
             {
                 throw new Exception("SndUtilImport,GetParam Failed");
             }
@@ -207,7 +207,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             lret = SndUtilImport.GetParam(key, bytes, ref len);
 
             value = Encoding.Unicode.GetString(bytes);
-            if (lret != (int)0)
+            if (lret != 0)
             {
                 throw new Exception("SndUtilImport,GetParam Failed");
             }
@@ -221,7 +221,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             IntPtr pUserData = Marshal.StringToHGlobalUni(fileName);
 
             lret = SndUtilImport.Scanfile(fileName, ref fileLen, pUserData);
-            if (lret != (int)1)
+            if (lret != 1)
             {
                 throw new System.Exception("SndUtilImport,Scanfile Failed");
             }
@@ -234,7 +234,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             length /= 100;
             IntPtr pUserData = IntPtr.Zero;
             lret = SndUtilImport.Record(fileName, length, pUserData);
-            if (lret != (int)1)
+            if (lret != 1)
             {
                 throw new Exception("SndUtilImport,Record Failed");
             }
@@ -259,7 +259,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             IntPtr pUserData = IntPtr.Zero;
             
             lret = SndUtilImport.Play(fileName, ref fileLen, pUserData);
-            if (lret != (int)1 || fileLen==0)
+            if (lret != 1 || fileLen==0)
             {
                 throw new Exception("SndUtilImport,Play Failed");
             }
@@ -271,7 +271,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             int lret = 0;
             string value = string.Format("{{\"{0}\":\"{1}\"}}", "zoom", rate);
             lret = SndUtilImport.SetParam(SND_PLAY_PARAM, value);
-            if (lret != (int)1 )
+            if (lret != 1 )
             {
                 throw new Exception("SndUtilImport,Zoomint Failed");
             }
@@ -284,7 +284,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
 
 
             lret = SndUtilImport.SetParam(SND_PLAY_PARAM, value);
-            if (lret != (int)1)
+            if (lret != 1)
             {
                 throw new Exception("SndUtilImport,RangePlay Failed");
             }
@@ -295,7 +295,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
         {
             int lret = 0;
             lret = SndUtilImport.Stop();
-            if (lret != (int)1)
+            if (lret != 1)
             {
                 throw new Exception("SndUtilImport,Stop Failed");
             }
@@ -471,7 +471,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             string[] seprate = notifyText.Split(SPLIT_WAVEFORMNOTIFY);
             foreach (string value in seprate)
             {
-                short s = (short)0;
+                short s = 0;
                 if (short.TryParse(value, out s))
                 {
                     rtn.Add(s);
