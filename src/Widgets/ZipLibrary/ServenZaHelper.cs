@@ -55,8 +55,7 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
                 destZip, ppArgs, sourceDir2);
             var retcode = -1;
 
-            var bn = WinExecAndWait32(_7z, strCmd, ProcessWindowStyle.Hidden, out outMsg, out retcode);
-            return bn;
+            return WinExecAndWait32(_7z, strCmd, ProcessWindowStyle.Hidden, out outMsg, out retcode);
         }
 
         /// <summary>
@@ -75,8 +74,7 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
                 destZip, ppArgs, sourceDir);
             var retcode = -1;
 
-            var bn = WinExecAndWait32(_7z, strCmd, ProcessWindowStyle.Hidden, out outMsg, out retcode);
-            return bn;
+            return WinExecAndWait32(_7z, strCmd, ProcessWindowStyle.Hidden, out outMsg, out retcode);
         }
 
         /// <summary>
@@ -173,9 +171,7 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
                     @" e ""{0}"" {1} -o""{2}"" {3} -y", sourceZip, ppArgs, destDirectory,
                     pattern);
 
-                var b = WinExecAndWait32(_7z, strCmd, ProcessWindowStyle.Hidden, out outMsg, out retCode);
-
-                return b;
+                return WinExecAndWait32(_7z, strCmd, ProcessWindowStyle.Hidden, out outMsg, out retCode);
             }
             finally
             {
