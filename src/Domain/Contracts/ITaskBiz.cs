@@ -311,8 +311,8 @@ namespace RALLAREN.Core.Domain.Contracts
         /// <summary>
         /// 保存客户端异常日志
         /// </summary>
-        /// <param name="examBehaviorInfo"></param>
-        void ClientLog(ClientBehaviorInfo examBehaviorInfo);
+        /// <param name="clientBehaviorInfo"></param>
+        void ClientLog(ClientBehaviorInfo clientBehaviorInfo);
         /// <summary>
         /// 更新考生照片比对状态
         /// </summary>
@@ -339,11 +339,11 @@ namespace RALLAREN.Core.Domain.Contracts
         /// 更改禁考原因
         /// </summary>
         /// <param name="examineeId"></param>
-        /// <param name="betchNum"></param>
+        /// <param name="batchNum"></param>
         /// <param name="arrangeCode"></param>
-        void ChangeArrangeCode(string examineeId, int betchNum, string arrangeCode);
+        void ChangeArrangeCode(string examineeId, int batchNum, string arrangeCode);
 
-        bool IsRetake(int bacthNum, string examineeId);
+        bool IsRetake(int batchNum, string examineeId);
 
         /// <summary>
         /// 保存考试结果统计报告
