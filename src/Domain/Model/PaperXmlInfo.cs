@@ -53,8 +53,7 @@ namespace RALLAREN.Core.Domain.Model
                         break;
                 }
 
-                XmlNodeList nds = nd.SelectNodes("item/group/question");
-                foreach (XmlNode subnd in nds)
+                foreach (XmlNode subnd in nd.SelectNodes("item/group/question"))
                 {
                     QuestionInfo quest = new QuestionInfo();
                     quest.ID = subnd.Attributes["id"].Value;
