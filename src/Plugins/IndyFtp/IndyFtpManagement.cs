@@ -54,8 +54,7 @@ namespace RALLAREN.Core.Plugins.IndyFtp
                 }
                 else
                 {
-                    List<string> ipAddress = IpAddressHelper.GetIpAddressList();
-                    _ftp.IP = ipAddress.Find(ip => ip != "127.0.0.1") ?? "127.0.0.1";
+                    _ftp.IP = IpAddressHelper.GetIpAddressList().Find(ip => ip != "127.0.0.1") ?? "127.0.0.1";
                 }
 
                 string[] ports = ftpNode.GetAttribute("port").Split(',');
