@@ -86,15 +86,13 @@ namespace UTBase.Core
             var utilities = new List<Entry<UtilityBase>>();
             foreach (XmlElement element in SelectElements(doc, "/configuration/utilities/utility"))
             {
-                var entry = CreateEntry<UtilityBase>(element, pluginConfigFile);
-                utilities.Add(entry);
+                utilities.Add(CreateEntry<UtilityBase>(element, pluginConfigFile));
             }
 
             var plugins = new List<Entry<ServicePluginBase>>();
             foreach (XmlElement element in SelectElements(doc, "/configuration/plugins/plugin"))
             {
-                var entry = CreateEntry<ServicePluginBase>(element, pluginConfigFile);
-                plugins.Add(entry);
+                plugins.Add(CreateEntry<ServicePluginBase>(element, pluginConfigFile));
             }
 
             lock (_sync)
@@ -372,8 +370,7 @@ namespace UTBase.Core
             }
 
             Type type = Type.GetType(typeName, true);
-            object instance = Activator.CreateInstance(type, nonPublic: true);
-            var item = instance as T;
+            var item = Activator.CreateInstance(type, nonPublic: true) as T;
             if (item == null)
             {
                 throw new InvalidOperationException(string.Format(
