@@ -133,12 +133,12 @@ namespace RALLAREN.Tools.Seed
         /// <summary>指定秒数的 8kHz 16位单声道静音WAV</summary>
         public static byte[] Wav(int seconds)
         {
-            int data = 16000 * seconds;
+            int dataSize = 16000 * seconds;
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
-            w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + data); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+            w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + dataSize); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
             w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-            w.Write(Encoding.ASCII.GetBytes("data")); w.Write(data); w.Write(new byte[data]);
+            w.Write(Encoding.ASCII.GetBytes("data")); w.Write(dataSize); w.Write(new byte[dataSize]);
             return ms.ToArray();
         }
 
