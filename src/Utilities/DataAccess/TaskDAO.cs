@@ -34,17 +34,17 @@ namespace RALLAREN.Core.Utilities.DataAccess
         /// <returns></returns>
         public List<ExamBatchInfo> GetTaskBatchList()
         {
-            List<ExamBatchInfo> strList = new List<ExamBatchInfo>();
+            List<ExamBatchInfo> batchList = new List<ExamBatchInfo>();
             string sql = @"select b.*, ifnull(e.ExamineeCount,0) as ExamineeCount  From ExamBatch b left join (select BatchNUM,count(*) as ExamineeCount 
                         from Examinees where Enabled=1 and Activated=1 Group By BatchNum) e  on  b.BatchNum=e.BatchNum  Order By b.BatchNum ";
-            var dt = this._taskDbHelper.ExecuteDataset(sql);
-            foreach (DataRow row in dt.Tables[0].Rows)
+            var ds = this._taskDbHelper.ExecuteDataset(sql);
+            foreach (DataRow row in ds.Tables[0].Rows)
             {
                 ExamBatchInfo exambatch = ConvertToExamBatch(row);
-                strList.Add(exambatch);
+                batchList.Add(exambatch);
             }
 
-            return strList;
+            return batchList;
         }
 
         /// <summary>
