@@ -178,8 +178,8 @@ namespace RALLAREN.Core.Utilities.DataAccess
             string sql = "Update Examinees Set Reserve3=? Where BatchNum=? And ExamineeID=?";
             var ts = new TransactionSQL(sql, TransactionAction.ExecuteNonQuery);
             List<TransactionSQL> transaction = new List<TransactionSQL>();
-            TimeSpan ts1 = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            ts.AppendParams(new object[] { Convert.ToInt32(ts1.TotalSeconds), batchNum, examineeId });
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            ts.AppendParams(new object[] { Convert.ToInt32(sinceEpoch.TotalSeconds), batchNum, examineeId });
             transaction.Add(ts);
             this._taskDbHelper.ExecuteTransaction(transaction.ToArray());
         }
