@@ -40,8 +40,7 @@ namespace RALLAREN.Core.Utilities.DataAccess
             var ds = this._taskDbHelper.ExecuteDataset(sql);
             foreach (DataRow row in ds.Tables[0].Rows)
             {
-                ExamBatchInfo exambatch = ConvertToExamBatch(row);
-                batchList.Add(exambatch);
+                batchList.Add(ConvertToExamBatch(row));
             }
 
             return batchList;
@@ -1318,8 +1317,7 @@ namespace RALLAREN.Core.Utilities.DataAccess
             DataSet ds = this._taskDbHelper.ExecuteDataset(sb.ToString(), new object[] { examBatch });
             DataRow dr = ds.Tables[0].Rows[0];
 
-            bool exist = IsExistExamReport(examBatch);
-            if (exist)
+            if (IsExistExamReport(examBatch))
             {
                 sb = new StringBuilder("update ExamReport set ExamRoomId=?,ArrangedCount=?,ExamSucCount=?,NoExamCount=?,ReExamAbsentCount=?,CheatCount=?,ExamFailedCount=?,StuInCount=?,StuOutCount=?,NoTestCount=?");
                 sb.Append(" where ExamBatchNum=?");
