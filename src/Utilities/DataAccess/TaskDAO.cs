@@ -1256,16 +1256,16 @@ namespace RALLAREN.Core.Utilities.DataAccess
         }
         #endregion
 
-        public void ChangeArrangeCode(string examineeId, int betchNum, string arrangeCode)
+        public void ChangeArrangeCode(string examineeId, int batchNum, string arrangeCode)
         {
             string sql = "update Examinees set ArrangedCode =? where BatchNum=? and ExamineeId=?";
-            this._taskDbHelper.ExecuteNonQuery(sql, new object[] { arrangeCode, betchNum, examineeId });
+            this._taskDbHelper.ExecuteNonQuery(sql, new object[] { arrangeCode, batchNum, examineeId });
         }
 
-        public bool IsRetake(int bacthNum, string examineeId)
+        public bool IsRetake(int batchNum, string examineeId)
         {
             string sql = "select * from Examinees where ResultFlag=2 and ExamineeId=? and ChangedBatch=?";
-            DataSet ds = this._taskDbHelper.ExecuteDataset(sql,new object[]{examineeId,bacthNum});
+            DataSet ds = this._taskDbHelper.ExecuteDataset(sql,new object[]{examineeId,batchNum});
             if (ds.Tables[0].Rows.Count > 0)
             {
                 return true;
