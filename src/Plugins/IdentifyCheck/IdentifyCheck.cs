@@ -72,23 +72,23 @@ namespace RALLAREN.Core.Plugins.IdentifyCheck
         {
             switch (content.Key)
             {
-                case 200002:
+                case (int)Notice4IdentifyCheck.FaceRecognition:
                     FaceCheckParams faceCheckParams = (FaceCheckParams)content.Data;
                     this.GetFaceRecognitionResult(ref result, faceCheckParams);
                     break;
-                case 200003:
+                case (int)Notice4IdentifyCheck.IdentifyCheck:
                     IdentityCheckParams identityCheckParams = (IdentityCheckParams)content.Data;
                     GetIdentityCheckResult(identityCheckParams, ref result);
                     break;
-                case 200004:
+                case (int)Notice4IdentifyCheck.CmpFaceFea:
                     CmpFaceFeaParams cmpFaceFeaParams = (CmpFaceFeaParams)content.Data;
                     this.CmpFaceFea(cmpFaceFeaParams, ref result);
                     break;
-                case 200005:
+                case (int)Notice4IdentifyCheck.AddFingerTmp:
                     List<ExamineeFeaInfo> fingerList = (List<ExamineeFeaInfo>)content.Data;
                     this.AddFingerTmp(fingerList, ref result);
                     break;
-                case 200006:
+                case (int)Notice4IdentifyCheck.IdentifyFingerTmp:
                     string finger = content.Data.ToString();
                     this.IdentifyFingerTmp(finger, ref result);
                     break;
