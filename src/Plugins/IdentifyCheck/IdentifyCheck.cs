@@ -274,10 +274,9 @@ namespace RALLAREN.Core.Plugins.IdentifyCheck
                 }
 
                 int result = 1;
-                foreach (float aw in ressultCmp)
+                foreach (float score in ressultCmp)
                 {
-                    float value = aw as float? ?? 0.0F;
-                    if (value < CMP_LINE)
+                    if (score < CMP_LINE)
                     {
                         result = 0;
                         break;
