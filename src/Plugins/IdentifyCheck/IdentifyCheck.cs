@@ -231,8 +231,8 @@ namespace RALLAREN.Core.Plugins.IdentifyCheck
                 }
                 
                 List<Feature> faceFeatureArr = faceCheckParams.FeatureArr;
-                int featuerCount = faceCheckParams.FeatureArr.Count;
-                float[] ressultCmp = new float[featuerCount];
+                int featureCount = faceCheckParams.FeatureArr.Count;
+                float[] resultCmp = new float[featureCount];
                 string examineeId = faceCheckParams.ExamineeID;
                 //根据身份证号查考生ID
                 List<ExamineeInfo> examinees = _taskBiz.FindExaminees(examineeId);
@@ -254,12 +254,12 @@ namespace RALLAREN.Core.Plugins.IdentifyCheck
                     this.Core.Log(LoggerType.Error, "获取人脸特征值失败！ExamineeId:{0},retGetFea:{1}", examineeId, retGetFea);
                     throw new Exception("获取人脸特征值失败！");
                 }
-                for (int i = 0; i < featuerCount; i++)
+                for (int i = 0; i < featureCount; i++)
                 {
                     float[] faceFea = faceFeatureArr[i].Data;
                     float cmpResult = 0;
-                    int loginLen = 4 * faceFea.Length;
-                    MatchFaceFea = Marshal.AllocHGlobal(loginLen);
+                    int matchFaceFeaLen = 4 * faceFea.Length;
+                    MatchFaceFea = Marshal.AllocHGlobal(matchFaceFeaLen);
                     Marshal.Copy(faceFea, 0,MatchFaceFea , faceFea.Length);
                     int retComp = IflyFaceEngineImport.IIFRComp(RV_Inst,LoginFaceFea, MatchFaceFea, ref cmpResult);
                     if (retComp != ErrorCode.MOK)
@@ -267,14 +267,14 @@ namespace RALLAREN.Core.Plugins.IdentifyCheck
                         this.Core.Log(LoggerType.Error, "获取人脸比较失败！ExamineeId:{0},retGetFea:{1}", examineeId, retComp);
                         throw new Exception("获取人脸比较失败！");
                     }
-                    ressultCmp[i] = cmpResult;
+                    resultCmp[i] = cmpResult;
                     Marshal.FreeHGlobal(MatchFaceFea);
                     MatchFaceFea = IntPtr.Zero;
                     this.Core.Log(LoggerType.Info, "考生{0}人脸识别分数{1}", examineeId,cmpResult);
                 }
 
                 int result = 1;
-                foreach (float score in ressultCmp)
+                foreach (float score in resultCmp)
                 {
                     if (score < CMP_LINE)
                     {
