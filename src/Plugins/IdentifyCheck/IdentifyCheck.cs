@@ -462,19 +462,17 @@ namespace RALLAREN.Core.Plugins.IdentifyCheck
             string examineePhotoPath = string.Empty;
             TaskInfo currentTask = _examInfoBiz.GetCurrentTask();
             ExamineeInfo examineeInfo = _taskBiz.FindExaminee(batchNum, examineeId);
-            var para = new string[] { this._globalVars.AppDirs.ExamDataPath, currentTask.ManagerCenterId, currentTask.TaskId, @"Photos", @"Baoming" };
-            var examineePhotoFilePath = Path.Combine(para);
-            if (!Directory.Exists(examineePhotoFilePath))
+            var examineePhotoDir = Path.Combine(this._globalVars.AppDirs.ExamDataPath, currentTask.ManagerCenterId, currentTask.TaskId, @"Photos", @"Baoming");
+            if (!Directory.Exists(examineePhotoDir))
             {
                 return string.Empty;
             }
             examineePhotoPath = string.Empty;
-            DirectoryInfo folder = new DirectoryInfo(examineePhotoFilePath);
-            string fileFlag = examineeInfo.Photograph;
-            var taskFiles = folder.GetFiles(fileFlag, SearchOption.TopDirectoryOnly);
-            if (taskFiles.Length > 0)
+            DirectoryInfo folder = new DirectoryInfo(examineePhotoDir);
+            var photoFiles = folder.GetFiles(examineeInfo.Photograph, SearchOption.TopDirectoryOnly);
+            if (photoFiles.Length > 0)
             {
-                return taskFiles[0].FullName;
+                return photoFiles[0].FullName;
             }
             return string.Empty;
         }
