@@ -480,10 +480,9 @@ namespace RALLAREN.Core.Plugins.IdentifyCheck
 
         private IntPtr byte2IntPtr(byte[] byteArr)
         {
-            int LoginLen = byteArr.Length;
-            IntPtr LoginPtr = Marshal.AllocHGlobal(LoginLen);
-            Marshal.Copy(byteArr, 0, LoginPtr, byteArr.Length);
-            return LoginPtr;
+            IntPtr ptr = Marshal.AllocHGlobal(byteArr.Length);
+            Marshal.Copy(byteArr, 0, ptr, byteArr.Length);
+            return ptr;
 
         }
 
