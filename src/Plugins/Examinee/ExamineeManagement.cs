@@ -84,8 +84,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     ClearLogin(ref result);
                     break;
                 case (int)Notice4Examinee.SaveClientBehavior:
-                    object obj = content.Data;
-                    SaveClientBehavior(JsonConvert.DeserializeObject<ClientBehaviorInfo>(obj.ToString()), ref result);
+                    SaveClientBehavior(JsonConvert.DeserializeObject<ClientBehaviorInfo>(content.Data.ToString()), ref result);
                     break;
                 case (int)Notice4Examinee.GetCausationList:
                     GetCausationList(ref result);
