@@ -359,7 +359,7 @@ namespace RALLAREN.Core.Plugins.Examinee
                     result.ResetResult(false, "获取任务信息失败!", null);
                     return;
                 }
-                RALLAREN.Core.Domain.Model.ExamInfo.TaskInfo _task = nr.ResultObj as RALLAREN.Core.Domain.Model.ExamInfo.TaskInfo;
+                RALLAREN.Core.Domain.Model.ExamInfo.TaskInfo task = nr.ResultObj as RALLAREN.Core.Domain.Model.ExamInfo.TaskInfo;
 
 
                 nr = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetConfiguration, null));
@@ -460,11 +460,11 @@ namespace RALLAREN.Core.Plugins.Examinee
                 }
                 #endregion
 
-                LoginedSetInfo logSet = this._taskBiz.GetLoginedSetInfo(examineeId);
+                LoginedSetInfo loginSet = this._taskBiz.GetLoginedSetInfo(examineeId);
 
-                if (logSet != null && examineeInfo.ResultFlag != (int)ResultFlag.ResumeExam && logSet.EcpKey != ecpKey)
+                if (loginSet != null && examineeInfo.ResultFlag != (int)ResultFlag.ResumeExam && loginSet.EcpKey != ecpKey)
                 {
-                    this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}已经登录过了。EcpKey：{1}", new object[] { examineeId, logSet.EcpKey });
+                    this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}已经登录过了。EcpKey：{1}", new object[] { examineeId, loginSet.EcpKey });
                     result = new AppNoticeResult(false, "该" + this.identityName + "已经被登录", null);
                     return;
                 }
@@ -513,12 +513,12 @@ namespace RALLAREN.Core.Plugins.Examinee
 
                 lock (_synLogin)
                 {
-                    logSet = this._taskBiz.GetLoginedSetInfo(examineeId);
+                    loginSet = this._taskBiz.GetLoginedSetInfo(examineeId);
 
 
-                    if (logSet != null && examineeInfo.ResultFlag != (int)ResultFlag.ResumeExam && logSet.EcpKey != ecpKey)
+                    if (loginSet != null && examineeInfo.ResultFlag != (int)ResultFlag.ResumeExam && loginSet.EcpKey != ecpKey)
                     {
-                        this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}已经登录过了。EcpKey：{1}", new object[] { examineeId, logSet.EcpKey });
+                        this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}已经登录过了。EcpKey：{1}", new object[] { examineeId, loginSet.EcpKey });
                         result = new AppNoticeResult(false, "该" + this.identityName + "已经被登录", null);
                         return;
                     }
@@ -551,11 +551,11 @@ namespace RALLAREN.Core.Plugins.Examinee
                 // 备份数据
                 try
                 {
-                    var exameeAnserPackage = _globalVars.AppDirs.GetOefFile(examineeInfo.ExamineeId);
-                    if (File.Exists(exameeAnserPackage))
+                    var examineeAnswerPackage = _globalVars.AppDirs.GetOefFile(examineeInfo.ExamineeId);
+                    if (File.Exists(examineeAnswerPackage))
                     {
-                        var backPackage = Path.Combine(exameeAnserPackage.Substring(0, exameeAnserPackage.LastIndexOf(Path.DirectorySeparatorChar)), string.Format("{0}.oef_{1}", examineeInfo.ExamineeId, DateTime.Now.ToString("yyyyMMddHHmmss")));
-                        File.Copy(exameeAnserPackage, backPackage);
+                        var backPackage = Path.Combine(examineeAnswerPackage.Substring(0, examineeAnswerPackage.LastIndexOf(Path.DirectorySeparatorChar)), string.Format("{0}.oef_{1}", examineeInfo.ExamineeId, DateTime.Now.ToString("yyyyMMddHHmmss")));
+                        File.Copy(examineeAnswerPackage, backPackage);
                     }
                 }
                 catch (Exception e)
@@ -566,10 +566,10 @@ namespace RALLAREN.Core.Plugins.Examinee
                 string examineeRelativeRootPath = _globalVars.AppDirs.GetExamineeRelativeRootPath(examineeInfo.ExamineeId);
                 string examineeRelativeLogPath = _globalVars.AppDirs.GetExamineeRelativeLogPath();
                 string paperRelativePath = _globalVars.AppDirs.GetOeeRelativeFile(paperInfo.Code);
-                string facePhotoPath = string.Format(@"{0}\{1}\{2}\{3}\{4}", _task.ManagerCenterId,_task.TaskId,"Photos\\Exam", batchInfo.BatchNum, examineeInfo.ExamineeId);
+                string facePhotoPath = string.Format(@"{0}\{1}\{2}\{3}\{4}", task.ManagerCenterId,task.TaskId,"Photos\\Exam", batchInfo.BatchNum, examineeInfo.ExamineeId);
                 LoginResponseDetail lrd = new LoginResponseDetail();
                 lrd.PaperCode = paperInfo.Code;
-                lrd.TaskInfo = _task;
+                lrd.TaskInfo = task;
                 lrd.BatchCode = batchInfo.BatchCode;
                 lrd.PaperFtpInfo = new FtpInfo();
                 lrd.PaperFtpInfo.IP = _examdataFtp.IP;
