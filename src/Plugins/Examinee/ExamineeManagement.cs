@@ -734,14 +734,14 @@ namespace RALLAREN.Core.Plugins.Examinee
                     this.Core.Log(LoggerType.Error, "[Examinee] 文件:{0}不存在。", new object[] { filePath });
                     return;
                 }
-                UInt32 clr = Convert.ToUInt32(crc, 16);
+                UInt32 clientCrc = Convert.ToUInt32(crc, 16);
                 UInt32 ocrc = RALLAREN.Core.Widgets.ZipLibrary.CRCStream.GetFileCRC(filePath);
-                if (clr != ocrc)
+                if (clientCrc != ocrc)
                 {
                     result.ResetResult(false, "oef文件CRC校验失败", false);
                     this.Core.Log(LoggerType.Error, "[Examinee] 文件:{0}CRC校验[client:{1},core:{2}]失败。", new object[] { 
                         filePath,
-                        clr,
+                        clientCrc,
                         ocrc
                     });
                     return;
