@@ -72,7 +72,7 @@ namespace RALLAREN.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db3");
             try
             {
-                using (var db = new SQliteHelper(file, ConstVars.DefaultSqlitePassword))
+                using (var db = new SQLiteHelper(file, ConstVars.DefaultSqlitePassword))
                 {
                     db.ExecuteNonQuery("create table T (K TEXT PRIMARY KEY, V INTEGER)");
                     var insert = new TransactionSQL("insert into T values(?,?)");
@@ -509,7 +509,7 @@ namespace RALLAREN.Tests
             Assert.Equal("卷13", resource.GetTaskPapers()["P13"]);
             Assert.Contains(resource.GetGroupPaperInfoList(null), p => p.Code == "P13");
 
-            using (var db = new SQliteHelper(Path.Combine(Path.GetDirectoryName(app.TaskDbFile), "Resource.db3"), ConstVars.DefaultSqlitePassword))
+            using (var db = new SQLiteHelper(Path.Combine(Path.GetDirectoryName(app.TaskDbFile), "Resource.db3"), ConstVars.DefaultSqlitePassword))
             {
                 db.ExecuteNonQuery("update PaperGroup set Reserver2='北京,上海', ActiveDeadTime=null, ActiveValidTime=null where Code='PG13'");
                 db.ExecuteNonQuery("insert into Configuration(Key,Value) values('Mode','2')");

@@ -236,7 +236,7 @@ namespace RALLAREN.Tests
             string dir = Path.Combine(_app.Root, "cap-" + Guid.NewGuid().ToString("N"));
             string db = Path.Combine(dir, "Capturer.db3");
             SeedTool.CreateDb(db, "Task.sql", ConstVars.DefaultSqlitePassword);
-            using (var sql = new SQliteHelper(db, ConstVars.DefaultSqlitePassword))
+            using (var sql = new SQLiteHelper(db, ConstVars.DefaultSqlitePassword))
             {
                 sql.ExecuteNonQuery("update Configuration set Value=? where Key='TaskID'", taskId);
                 sql.ExecuteNonQuery("update Configuration set Value='R01' where Key='ExamRoom'");

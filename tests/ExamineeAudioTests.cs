@@ -34,9 +34,9 @@ namespace RALLAREN.Tests
             _app = app.App;
         }
 
-        private static ServenZaHelper Zip()
+        private static SevenZaHelper Zip()
         {
-            return new ServenZaHelper("7za", ServenZaHelper.CompressLevel.Level9);
+            return new SevenZaHelper("7za", SevenZaHelper.CompressLevel.Level9);
         }
 
         /// <summary>A directory holding the given files (name, content).</summary>
@@ -171,7 +171,7 @@ namespace RALLAREN.Tests
         }
    
         [Fact]
-        public void ServenZaHelper_RunsSevenZa()
+        public void SevenZaHelper_RunsSevenZa()
         {
             var zip = Zip();
             string src = Dir("a.txt", "alpha", "b.xml", "<b/>"), work = Dir(), pkg = Path.Combine(work, "x.7z");
@@ -191,7 +191,7 @@ namespace RALLAREN.Tests
             Assert.NotEqual(0, rc);
             Assert.False(zip.ExtractFile(pkg, wrong, "bad", "a.txt", out msg));
             Assert.False(File.Exists(Path.Combine(wrong, "a.txt")));
-            Assert.False(new ServenZaHelper("/no/such/7za").ExtractFile(pkg, wrong, "pw", "a.txt", out msg));
+            Assert.False(new SevenZaHelper("/no/such/7za").ExtractFile(pkg, wrong, "pw", "a.txt", out msg));
 
             // zip of the directory, append a file, delete an entry, test for entries
             string z = Path.Combine(work, "y.zip"), extra = Path.Combine(work, "c.txt"), unz = Path.Combine(work, "z");

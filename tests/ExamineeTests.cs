@@ -111,7 +111,7 @@ namespace RALLAREN.Tests
                 int code;
                 string msg;
                 string oee = Path.Combine(app.Vars.AppDirs.ExamDataPath, lrd.PaperFtpInfo.Path);
-                Assert.True(new ServenZaHelper("7za").UnCompress(oee, dir, "pg2026", out code, out msg), msg);
+                Assert.True(new SevenZaHelper("7za").UnCompress(oee, dir, "pg2026", out code, out msg), msg);
                 Assert.Contains("Q101", File.ReadAllText(Path.Combine(dir, "P001.xml")));
                 Assert.True(File.Exists(Path.Combine(dir, "Q101.wav")));
                 Assert.True(File.Exists(Path.Combine(dir, "Q102.wav")));

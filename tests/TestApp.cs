@@ -44,10 +44,10 @@ namespace RALLAREN.Tests
             get { return Path.Combine(Root, "exam_data", SeedTool.ManagerCenterId, SeedTool.TaskId, "Task.db3"); }
         }
 
-        /// <summary>Runs SQL on the task DB through the project's SQliteHelper.</summary>
+        /// <summary>Runs SQL on the task DB through the project's SQLiteHelper.</summary>
         public object TaskSql(string sql, params object[] p)
         {
-            using (var helper = new SQliteHelper(TaskDbFile, ConstVars.DefaultSqlitePassword))
+            using (var helper = new SQLiteHelper(TaskDbFile, ConstVars.DefaultSqlitePassword))
             {
                 return helper.ExecuteScalar(sql, p);
             }
@@ -55,7 +55,7 @@ namespace RALLAREN.Tests
 
         public object ExamInfoSql(string sql, params object[] p)
         {
-            using (var helper = new SQliteHelper(Path.Combine(Root, "Data", "ExamInfo.db3"), ConstVars.DefaultPassword))
+            using (var helper = new SQLiteHelper(Path.Combine(Root, "Data", "ExamInfo.db3"), ConstVars.DefaultPassword))
             {
                 return helper.ExecuteScalar(sql, p);
             }

@@ -23,7 +23,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
         private ITaskBiz _taskBiz;
         private IExamInfoBiz _examInfoBiz;
 
-        private ServenZaHelper _zipFile;
+        private SevenZaHelper _zipFile;
 
         private PluginHandle _ftpHandle;
         private PluginHandle _taskHandle;
@@ -40,7 +40,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
             _globalVars = cfgObj as IGlobalVars;
             _taskBiz = this.Core.FindUtility("TaskDAO") as ITaskBiz;
             _examInfoBiz = this.Core.FindUtility("ExamInfoDAO") as IExamInfoBiz;
-            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level1);
+            _zipFile = new SevenZaHelper(_globalVars.AppDirs.SevenZaPath, SevenZaHelper.CompressLevel.Level1);
         }
 
         /// <summary>

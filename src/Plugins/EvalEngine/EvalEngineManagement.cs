@@ -16,12 +16,12 @@ namespace RALLAREN.Core.Plugins.EvalEngine
         private static object _syncTask = new object();
         private static object _evalLock = new object();
         private ITaskBiz _taskBiz;
-        private ServenZaHelper _zipFile;
+        private SevenZaHelper _zipFile;
 
         protected override void OnInitConfigObject(AppConfigObject cfgObj)
         {
             _globalVars = cfgObj as IGlobalVars;
-            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level9);
+            _zipFile = new SevenZaHelper(_globalVars.AppDirs.SevenZaPath, SevenZaHelper.CompressLevel.Level9);
         }
 
         protected override void OnInitiailized()

@@ -30,14 +30,14 @@ namespace RALLAREN.Core.Plugins.Examinee
         private PluginHandle _identifyHandle = null;
         private List<ExamineeFeaInfo> _faceFeaList = new List<ExamineeFeaInfo>();
         private List<ExamineeFeaInfo> _fingerFeaList = new List<ExamineeFeaInfo>();
-        private ServenZaHelper _zipFile;
+        private SevenZaHelper _zipFile;
         private ITaskBiz _taskBiz = null;
         private FtpInfo _examdataFtp = null;
 
         protected override void OnInitConfigObject(AppConfigObject cfgObj)
         {
             this._globalVars = cfgObj as IGlobalVars;
-            this._zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level5);
+            this._zipFile = new SevenZaHelper(_globalVars.AppDirs.SevenZaPath, SevenZaHelper.CompressLevel.Level5);
             this._taskBiz = Core.FindUtility("TaskDAO") as ITaskBiz;
         }
 

@@ -21,7 +21,7 @@ namespace RALLAREN.Core.Plugins.ExamineeAudio
         SndController _sndUtil;
         AudioHelper _audioHelper;
         IGlobalVars _globalVars;
-        ServenZaHelper _zipFile;
+        SevenZaHelper _zipFile;
         ITaskBiz _taskBiz;
 
         protected override void OnInitConfigObject(AppConfigObject cfgObj)
@@ -29,7 +29,7 @@ namespace RALLAREN.Core.Plugins.ExamineeAudio
             _globalVars = cfgObj as IGlobalVars;
             _sndUtil = new SndController();
             _audioHelper = new AudioHelper();
-            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level9);
+            _zipFile = new SevenZaHelper(_globalVars.AppDirs.SevenZaPath, SevenZaHelper.CompressLevel.Level9);
             
             _taskBiz = Core.FindUtility("TaskDAO") as ITaskBiz;
         }

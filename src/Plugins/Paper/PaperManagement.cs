@@ -20,14 +20,14 @@ namespace RALLAREN.Core.Plugins.Paper
         private static object _syncPaper = new object();
         private IGlobalVars _globalVars;
         private IResourceBiz _resourceBiz;
-        private ServenZaHelper _zipFile;
+        private SevenZaHelper _zipFile;
         private PluginHandle _taskHandle;
 
         protected override void OnInitConfigObject(AppConfigObject cfgObj)
         {
             _globalVars = cfgObj as IGlobalVars;
             _resourceBiz = Core.FindUtility("ResourceDAO") as IResourceBiz;
-            _zipFile = new ServenZaHelper(_globalVars.AppDirs.SevenZaPath, ServenZaHelper.CompressLevel.Level5);
+            _zipFile = new SevenZaHelper(_globalVars.AppDirs.SevenZaPath, SevenZaHelper.CompressLevel.Level5);
         }
 
         /// <summary>

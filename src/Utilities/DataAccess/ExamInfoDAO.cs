@@ -12,12 +12,12 @@ namespace RALLAREN.Core.Utilities.DataAccess
 {
     internal class ExamInfoDAO : UtilityBase, IExamInfoBiz
     {
-        private SQliteHelper _helper;
+        private SQLiteHelper _helper;
 
         protected override void OnInitConfigObject(UTBase.AppConfigObject cfgObj)
         {
             IGlobalVars gv = cfgObj as IGlobalVars;
-            _helper = new SQliteHelper(gv.AppDirs.ExamInfoDb3Path, RALLAREN.Core.Domain.Common.ConstVars.DefaultPassword);
+            _helper = new SQLiteHelper(gv.AppDirs.ExamInfoDb3Path, RALLAREN.Core.Domain.Common.ConstVars.DefaultPassword);
         }
 
         #region IExamInfoBiz 成员

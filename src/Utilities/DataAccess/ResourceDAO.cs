@@ -12,14 +12,14 @@ namespace RALLAREN.Core.Utilities.DataAccess
 {
     public class ResourceDAO : UtilityBase, IResourceBiz
     {
-        private SQliteHelper _resDbHelper;
+        private SQLiteHelper _resDbHelper;
 
         #region IResourceBiz 成员
 
         public void SetResourceConnection(string resourcedbPath)
         {
             CloseConnection();
-            _resDbHelper = new SQliteHelper(resourcedbPath, ConstVars.DefaultSqlitePassword);
+            _resDbHelper = new SQLiteHelper(resourcedbPath, ConstVars.DefaultSqlitePassword);
         }
         public void CloseConnection()
         {

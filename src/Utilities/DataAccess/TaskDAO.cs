@@ -16,7 +16,7 @@ namespace RALLAREN.Core.Utilities.DataAccess
     /// </summary>
     public class TaskDAO : UtilityBase, ITaskBiz
     {
-        private SQliteHelper _taskDbHelper;
+        private SQLiteHelper _taskDbHelper;
         /// <summary>
         /// 获取数据库连接字符串
         /// </summary>
@@ -767,7 +767,7 @@ namespace RALLAREN.Core.Utilities.DataAccess
         public void SetTaskConnection(string taskDbPath)
         {
             CloseConnection();
-            this._taskDbHelper = new SQliteHelper(taskDbPath, ConstVars.DefaultSqlitePassword);
+            this._taskDbHelper = new SQLiteHelper(taskDbPath, ConstVars.DefaultSqlitePassword);
         }
 
         public void CloseConnection()

@@ -4,11 +4,11 @@ using System.Data;
 using System.Data.SQLite;
 
 namespace RALLAREN.Core.Utilities.DataAccess {
-	public class SQliteHelper : IDisposable {
+	public class SQLiteHelper : IDisposable {
 		protected SQLiteConnection _connection;
 		private object _synObj = new object();
 
-		public SQliteHelper(string datasource,string password) {
+		public SQLiteHelper(string datasource,string password) {
 			SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder();
 			builder.DataSource = datasource;
 			builder.Password = password;

@@ -8,7 +8,7 @@ using RALLAREN.Core.Domain.Common;
 
 namespace RALLAREN.Core.Widgets.ZipLibrary
 {
-    public class ServenZaHelper
+    public class SevenZaHelper
     {
         /// <summary>
         /// 压缩等级枚举.压缩的时间随着压缩等级数的增加而增多，但压缩后文件大小没有很大的差别。
@@ -28,9 +28,9 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
         private string StrOutput = string.Empty;
 
         /// <summary>
-        ///     Initializes a new instance of the <see cref="ServenZaHelper" /> class.
+        ///     Initializes a new instance of the <see cref="SevenZaHelper" /> class.
         /// </summary>
-        public ServenZaHelper(string zipExePath, CompressLevel level = CompressLevel.Level0)
+        public SevenZaHelper(string zipExePath, CompressLevel level = CompressLevel.Level0)
         {
             _7z = zipExePath;
             Level = level;
