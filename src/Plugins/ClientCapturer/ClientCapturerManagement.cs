@@ -187,7 +187,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
 
                 string outmsg = string.Empty;
                 int exitcode = -1;
-                if (!this._zipFile.UnCompress(zipfile, unzipPath, "", out exitcode, out outmsg) || exitcode != 0)//解压
+                if (!this._zipFile.UnCompress(zipfile, unzipPath, "", out exitcode, out outmsg))//解压
                 {
                     throw new Exception("解压采集端数据文件失败!");
                 }
