@@ -69,7 +69,6 @@ namespace RALLAREN.Core.Plugins.Deploy
         }
         public static void SaveClientIdCfgs(SortedDictionary<string, string> cfgs)
         {
-            CloneMapping();
             Dictionary<string, string> dicChanged = new Dictionary<string, string>();
             foreach (string tmp in _mapHelper.Mapping.Keys)
             {
