@@ -133,7 +133,7 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
                 , infos.TaskId, infos.Students == null ? 0 : infos.Students.Count );
             try
             {
-                if (infos.Students.Count > 0)
+                if (infos.Students != null && infos.Students.Count > 0)
                 {
                     NoticeResult nresult = this._taskHandle.SyncNotify(this, new AppNoticeContent((int)Notice4Task.GetCurrentTask, null));
                     if (!nresult.Result || nresult.ResultObj == null)
@@ -286,25 +286,22 @@ namespace RALLAREN.Core.Plugins.ClientCapturer
                     this._taskBiz.SyncCapturerInfo(need_cap_syncs);//考生信息
                 }
                 
-                try
-                {
-                    if (Directory.Exists(tempPath))
-                    { Directory.Delete(tempPath, true); }
-                }
-                catch { }
                 result.ResetResult(true, "导入采集端数据成功!");
             }
             catch (Exception ex)
             {
                 this.Core.Log(LoggerType.Error, "[ClientCapturer]导入采集端数据失败!{0}\r\n{1}", ex.Message, ex.StackTrace);
+                result.ResetResult(false, "导入采集端数据失败");
+            } 
+            finally
+            {
                 try
                 {
                     if (Directory.Exists(tempPath))
                     { Directory.Delete(tempPath, true); }
                 }
                 catch { }
-                result.ResetResult(false, "导入采集端数据失败");
-            } 
+            }
         }
 
         /// <summary>
