@@ -410,6 +410,12 @@ namespace RALLAREN.Core.Plugins.Examinee
                             return;
                         }
                         examineeInfo = examineeInfos.Find(e => e.Enabled);
+                        if (examineeInfo == null)
+                        {
+                            this.Core.Log(LoggerType.Warn, "[Examinee] :: 【{0}】<请求登录>考生{0}处于禁用状态", new object[] { examineeId });
+                            result.ResetResult(false, "该" + this.identityName + "已被更换到其他场次", "");
+                            return;
+                        }
                         var any = _taskBiz.FindExaminee(batchInfo.BatchNum, examineeId);
                         if (currentPhase == ExamPhase.Begin && examineeInfo.ResultFlag == (int)ResultFlag.ResumeExam)
                         {
