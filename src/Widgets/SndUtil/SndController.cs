@@ -182,7 +182,7 @@ namespace RALLAREN.Core.Widgets.SndUtil
             }
             else
             {
-                _sndPlayComponent.Pause();
+                _sndPlayComponent.Stop();
                 ChangePlayStatus(PlayStatus.Stop);
             }
         }

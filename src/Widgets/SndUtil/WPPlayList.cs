@@ -77,6 +77,8 @@ namespace RALLAREN.Core.Widgets.SndUtil
         /// <returns></returns>
         public bool RemoveItem(WPMedia item)
         {
+            int index = _playList.IndexOf(item);
+            if (index >= 0 && index < _currentIndex) _currentIndex--;
             return _playList.Remove(item);
         }
 
