@@ -25,7 +25,6 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
 
         private CompressLevel Level;
         private string _7z = string.Empty;
-        private string StrOutput = string.Empty;
 
         /// <summary>
         ///     Initializes a new instance of the <see cref="SevenZaHelper" /> class.
@@ -229,8 +228,8 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
             startInfo.CreateNoWindow = true;
             var process = new Process();
             process.StartInfo = startInfo;
-            process.OutputDataReceived += OutputHandler;
-            this.StrOutput = string.Empty;
+            var output = new StringBuilder();
+            process.OutputDataReceived += (sender, outLine) => OutputHandler(output, outLine);
             OutPut = string.Empty;
             ExitCode = 65535;
             try
@@ -239,7 +238,7 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
                 process.BeginOutputReadLine();
                 process.WaitForExit();
                 ExitCode = process.ExitCode;
-                OutPut = StrOutput;
+                OutPut = output.ToString();
                 process.Close();
                 flag = ExitCode == 0;
             }
@@ -252,9 +251,9 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
             return flag;
         }
 
-        private void OutputHandler(object sendingProcess, DataReceivedEventArgs outLine)
+        private void OutputHandler(StringBuilder output, DataReceivedEventArgs outLine)
         {
-            if (!string.IsNullOrEmpty(outLine.Data)) StrOutput = string.Format("{0}{1}\r\n", StrOutput, outLine.Data);
+            if (!string.IsNullOrEmpty(outLine.Data)) output.AppendFormat("{0}\r\n", outLine.Data);
         }
 
         /// <summary>
@@ -269,6 +268,7 @@ namespace RALLAREN.Core.Widgets.ZipLibrary
 
         public void Dispose()
         {
+            _semaphore.Close();
         }
     }
 }
