@@ -30,6 +30,7 @@ namespace RALLAREN.Core.Core
 
         public void Close()
         {
+            GC.SuppressFinalize(this);
             _logger.Info("=============================================================");
             _logger.Info("EndTime:   " + DateTime.Now.ToString("yyyy/MM/dd,HH:mm:ss,fff"));
             _logger.Info("============================================================*");

@@ -92,7 +92,7 @@ namespace RALLAREN.Core.Plugins.Shell
                 }
                 catch (Exception ex)
                 {
-                  Core .Log (LoggerType.Std ,"[Shell] :: 监控Shell线程中发生异常!",ex.StackTrace );
+                  Core .Log (LoggerType.Std ,"[Shell] :: 监控Shell线程中发生异常!{0}",ex.StackTrace );
                 }
             });
             t.IsBackground = true;

@@ -37,7 +37,7 @@ namespace RALLAREN.Core.Utilities.Locales
 
                 if (conn.State != ConnectionState.Open)
                     conn.Open();
-                var cmd = new SQLiteCommand("Select Value FROM StringTable WHERE ResKey = @resKey",
+                using var cmd = new SQLiteCommand("Select Value FROM StringTable WHERE ResKey = @resKey",
                     conn);
                 cmd.Parameters.AddWithValue("@resKey", resKey);
 
@@ -70,7 +70,7 @@ namespace RALLAREN.Core.Utilities.Locales
 
                 if (conn.State != ConnectionState.Open)
                     conn.Open();
-                var cmd = new SQLiteCommand("Select Value FROM ObjectTable WHERE ResKey = @resKey",
+                using var cmd = new SQLiteCommand("Select Value FROM ObjectTable WHERE ResKey = @resKey",
                     conn);
                 cmd.Parameters.AddWithValue("@resKey", resKey);
 
@@ -104,10 +104,10 @@ namespace RALLAREN.Core.Utilities.Locales
 
                 if (conn.State != ConnectionState.Open)
                     conn.Open();
-                var cmd  =   new SQLiteCommand("Select ResKey,Value FROM StringTable WHERE ComponentId = @componentId",
+                using var cmd  =   new SQLiteCommand("Select ResKey,Value FROM StringTable WHERE ComponentId = @componentId",
                     conn);
                 cmd.Parameters.AddWithValue("@componentId", componentId);
-                var rdr = cmd.ExecuteReader();
+                using var rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     resxHash[rdr["ResKey"].ToString()] = rdr["Value"].ToString();
@@ -141,10 +141,10 @@ namespace RALLAREN.Core.Utilities.Locales
 
                 if (conn.State != ConnectionState.Open)
                     conn.Open();
-                var cmd = new SQLiteCommand("Select ResKey,Value FROM ObjectTable WHERE ComponentId = @componentId",
+                using var cmd = new SQLiteCommand("Select ResKey,Value FROM ObjectTable WHERE ComponentId = @componentId",
                     conn);
                 cmd.Parameters.AddWithValue("@componentId", componentId);
-                var rdr = cmd.ExecuteReader();
+                using var rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     resxHash[rdr["ResKey"].ToString()] = rdr["Value"] as byte[];
@@ -177,9 +177,9 @@ namespace RALLAREN.Core.Utilities.Locales
 
                 if (conn.State != ConnectionState.Open)
                     conn.Open();
-                var cmd = new SQLiteCommand($"Select ResKey,Value FROM StringTable",
+                using var cmd = new SQLiteCommand($"Select ResKey,Value FROM StringTable",
                     conn);
-                var rdr = cmd.ExecuteReader();
+                using var rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     resxHash[rdr["ResKey"].ToString()] = rdr["Value"].ToString();
@@ -212,9 +212,9 @@ namespace RALLAREN.Core.Utilities.Locales
 
                 if (conn.State != ConnectionState.Open)
                     conn.Open();
-                var cmd = new SQLiteCommand($"Select ResKey,Value FROM ObjectTable ",
+                using var cmd = new SQLiteCommand($"Select ResKey,Value FROM ObjectTable ",
                     conn);
-                var rdr = cmd.ExecuteReader();
+                using var rdr = cmd.ExecuteReader();
                 while (rdr.Read())
                 {
                     resxHash[rdr["ResKey"].ToString()] = rdr["Value"] as byte[];

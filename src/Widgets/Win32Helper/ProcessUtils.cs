@@ -23,6 +23,10 @@ namespace RALLAREN.Core.Widgets.Win32Helper
                 catch (Exception)
                 {
                 }
+                finally
+                {
+                    p.Dispose();
+                }
             }
         }
 
