@@ -108,6 +108,15 @@ namespace RALLAREN.Tests
             Assert.Equal("07", file["192.168.1.20"]);
             Assert.Equal("06", file["00-1B-7B-27-C9-76"]);
             Assert.Equal("07", Deploy(Notice4Deploy.GetEcpId, new[] { "192.168.1.20" }).ResultObj);
+
+            // saving the edited list keeps a machine mapped after the list was fetched
+            var cfgs = new SortedDictionary<string, string>(ExamClientMapManage.GetAllCfgs());
+            Deploy(Notice4Deploy.SetEcpId, new SetEcpIdParams { EcpKey = "192.168.1.30", EcpId = "08" });
+            cfgs["192.168.1.20"] = "9";
+            ExamClientMapManage.SaveClientIdCfgs(cfgs);
+            file = new ExamClientMapHelper(path).Mapping;
+            Assert.Equal("09", file["192.168.1.20"]);
+            Assert.Equal("08", file["192.168.1.30"]);
         }
 
         [Theory]
@@ -228,6 +237,8 @@ namespace RALLAREN.Tests
             Assert.True(_app.Notify("ClientCapturer", ClientCapturerApp.SyncCapturerInfo, info).Result);
             Assert.Equal("F2|c2.jpg|PF2", _app.TaskSql("select FingerFea||'|'||Photo||'|'||PhotoFea from Examinees where ExamineeId='20260102'"));
             Assert.Equal(DBNull.Value, _app.TaskSql("select Photo from Examinees where ExamineeId='20260101'"));
+            info.Students = null;
+            Assert.True(_app.Notify("ClientCapturer", ClientCapturerApp.SyncCapturerInfo, info).Result);
         }
 
         /// <summary>A capturer export: a task DB of the given task with one examinee's photo, and Photos/.</summary>
@@ -279,6 +290,7 @@ namespace RALLAREN.Tests
             var r = _app.Notify("ClientCapturer", ClientCapturerApp.ImpCapturerInfo, CapturerZip(taskId, withPhoto));
             Assert.False(r.Result);
             Assert.Equal(message, r.Message);
+            Assert.False(Directory.Exists(Path.Combine(_app.Root, "Temp")));
         }
 
         [Fact]

@@ -193,6 +193,12 @@ namespace RALLAREN.Tests
             Assert.False(File.Exists(Path.Combine(wrong, "a.txt")));
             Assert.False(new SevenZaHelper("/no/such/7za").ExtractFile(pkg, wrong, "pw", "a.txt", out msg));
 
+            // extractions at once on one helper each get their own 7za output
+            var pkgs = Enumerable.Range(0, 8).Select(i => Path.Combine(work, i + ".7z")).ToList();
+            pkgs.ForEach(p => File.Copy(pkg, p));
+            var msgs = pkgs.AsParallel().Select(p => { string m; zip.ExtractFile(p, Path.Combine(work, "par"), "pw", "a.txt", out m); return m; }).ToList();
+            Assert.All(pkgs.Zip(msgs), pm => Assert.Equal(new[] { pm.First }, pkgs.Where(p => pm.Second.Contains(p))));
+
             // zip of the directory, append a file, delete an entry, test for entries
             string z = Path.Combine(work, "y.zip"), extra = Path.Combine(work, "c.txt"), unz = Path.Combine(work, "z");
             File.WriteAllText(extra, "gamma");
@@ -217,6 +223,7 @@ namespace RALLAREN.Tests
             list.InsertItem(c, 0);
             Assert.True(list.RemoveItem(b));
             Assert.Same(c, list.GetNextItem());
+            Assert.True(list.RemoveItem(c));
             Assert.Same(a, list.GetNextItem());
             Assert.True(list.IsEnded());
             Assert.Null(list.GetNextItem());

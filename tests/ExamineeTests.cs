@@ -75,6 +75,8 @@ namespace RALLAREN.Tests
                 Assert.Equal("该准考证号不存在", Request(app, "20269999", 1).Message);
                 app.Notify("Phase", Notice4Phase.BeginExam);
                 Assert.Equal("20260201", ((ExamineeDetail)Request(app, "20260201", 1).ResultObj).ExamineeInfo.ExamineeId);
+                app.TaskSql("update Examinees set Enabled=0 where ExamineeId='20260202'");
+                Assert.Equal("该准考证号已被更换到其他场次", Request(app, "20260202", 1).Message);
             }
         }
 
